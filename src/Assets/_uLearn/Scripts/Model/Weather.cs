@@ -1,0 +1,425 @@
+using System;
+using System.Collections.Generic;
+
+using UnityEngine;
+using Evlarel;
+
+public sealed class WeatherInfos
+{
+    private static readonly Lazy<WeatherInfos> _lazy = new Lazy<WeatherInfos>(() => new WeatherInfos());
+    public static Style currentStyle;
+
+    public static WeatherInfos Instance { get { return _lazy.Value; } }
+    private WeatherInfos()
+    {
+        
+    }
+
+    static Dictionary<string, WeatherModuleStyle> icons = new Dictionary<string, WeatherModuleStyle>()
+    {
+        {"01d", WeatherModuleStyle._01d },
+        {"02d", WeatherModuleStyle._02d },
+        {"03d", WeatherModuleStyle._03d },
+        {"04d", WeatherModuleStyle._04d },
+        {"09d", WeatherModuleStyle._09d },
+        {"10d", WeatherModuleStyle._10d },
+        {"11d", WeatherModuleStyle._11d },
+        {"13d", WeatherModuleStyle._13d },
+        {"50d", WeatherModuleStyle._50d },
+    };
+
+    public static Dictionary<string, WeatherData> Weathers = new Dictionary<string, WeatherData>();
+    public static WeatherData CurrentWeather = null;
+
+
+    public void UpdateWeather(SimpleJSON.JSONNode weatherNode)
+    {
+        WeatherData pWeather = new WeatherData();
+        pWeather.Setup(weatherNode["city"]);
+        CurrentWeather = pWeather;
+        SimpleJSON.JSONNode weatherlist = weatherNode["list"];
+        if (weatherlist != null)
+        {
+            List<Weather> newWeathers = new List<Weather>();
+            for (int i = 0; i < weatherlist.Count; i++)
+            {
+                int date = weatherlist[i]["dt"].AsInt;
+                DateTime time;
+                DateTime dateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+                dateTime = dateTime.AddSeconds(date);
+                time = dateTime.ToLocalTime();
+                newWeathers.Add(CreateWeather(time, weatherlist[i]));
+            }
+            CurrentWeather.weathers = newWeathers;
+            if (Weathers.ContainsKey(CurrentWeather.cityName))
+                Weathers[CurrentWeather.cityName] = CurrentWeather;
+            else
+                Weathers.Add(CurrentWeather.cityName, CurrentWeather);
+        }            
+    }
+    Weather CreateWeather(DateTime pDate, SimpleJSON.JSONNode weatherlist)
+    {
+        Weather returnW = new Weather(pDate);
+        var node1 = weatherlist["main"];
+        if (node1 != null)
+        {
+            returnW.temp = node1["temp"].AsFloat;
+            returnW.feels_like = node1["feels_like"].AsFloat;
+            returnW.temp_min = node1["temp_min"].AsFloat;
+            returnW.temp_max = node1["temp_max"].AsFloat;
+            returnW.humidity = node1["humidity"].AsFloat;
+            returnW.grnd_level = node1["grnd_level"].AsFloat;
+        }
+        var node2 = weatherlist["weather"][0];
+        if (node2 != null)
+        {
+            returnW.main = node2["main"].Value;
+            returnW.description = node2["description"].Value;
+            returnW.icon = node2["icon"].Value;
+        }
+        var node3 = weatherlist["clouds"];
+        if (node3 != null)
+        {
+            returnW.cloud_density = node3["all"].AsFloat;
+        }
+        var node4 = weatherlist["wind"];
+        if (node4 != null)
+        {
+            returnW.wind_speed = node4["speed"].AsFloat;
+            returnW.wind_deg = node4["deg"].AsFloat;
+        }
+        var node5 = weatherlist["rain"];
+        if (node5 != null)
+        {
+            returnW.rain_volume = node5["3h"].AsFloat;
+        }
+        var node6 = weatherlist["snow"];
+        if (node6 != null)
+        {
+            returnW.snow_volume = node6["3h"].AsFloat;
+        }
+        return returnW;
+    }
+
+    public static void DownloadWeather(DateTime pDate, GPSCoords coords, string lang = null)
+    {
+        if (!WeatherExist(GPSToCityName(coords)))
+        {
+            WeatherModule pModule;
+            BaseApplication.GetModule(out pModule);
+            pModule.DownloadWeather(coords, lang);
+        }       
+    }
+
+    private static string GPSToCityName(GPSCoords? coords)
+    {
+        if (coords == null)
+            return CurrentWeather.cityName;
+        else
+            return "gps";
+    }
+
+    public static bool WeatherExist(string city)
+    {
+        if (!Weathers.ContainsKey(city))
+            return false;
+        return true;
+    }
+
+    public static Weather GetWeather(DateTime pDate, GPSCoords coords)
+    {
+        return GetWeather(pDate, GPSToCityName(coords));  
+    }
+    public static Weather GetWeather(DateTime pDate, string cityname)
+    {
+        if (Weathers.ContainsKey(cityname))
+        {
+            return Weathers[cityname].GetClosestWeather(pDate);
+        }
+        return null;
+    }
+    public static string GetTemp(Weather current = null)
+    {
+        string value = null;
+        if (current == null)
+            value = CurrentWeather.GetClosestWeather(DateTime.Now).temp + " °C";
+        else
+            value = current.temp + " °C";
+        return value;
+    }
+    public static float GetTempFloat(Weather current = null)
+    {
+        float value = float.MinValue;
+        if (current == null)
+            value = CurrentWeather.GetClosestWeather(DateTime.Now).temp;
+        else
+            value = current.temp;
+        return value;
+    }
+    public static string GetWind(Weather current = null)
+    {
+        string value = null;
+        if (current == null)
+            value = CurrentWeather.GetClosestWeather(DateTime.Now).wind_speed + " m/s";
+        else
+            value = current.wind_speed + " m/s";
+        return value;
+    }
+    public static Quaternion GetWindRot(Weather current = null)
+    {
+        Quaternion value = Quaternion.identity;
+        if (current == null)
+            value = new Quaternion(0, 0, CurrentWeather.GetClosestWeather(DateTime.Now).wind_deg, 0);
+        else
+            value = new Quaternion(0, 0, current.wind_deg, 0);
+        return value;
+    }
+    public static Sprite GetIcon(Weather current = null)
+    {
+        Style style = Style.GetStyle("WeatherModule");
+        Sprite returnIcon = null;
+        string pName = CurrentWeather.GetClosestWeather(DateTime.Now).icon.Replace('n', 'd');
+        if (current != null)
+            pName = current.icon.Replace('n', 'd');
+        if (icons.ContainsKey(pName))
+            returnIcon = style.GetSprite(icons[pName]) ;
+        return returnIcon;
+    }
+
+    public static (float min, float max) GetMinimumMaximumTemp(List<Weather> pInfo)
+    {
+        float min = float.MaxValue;
+        float max = float.MinValue;
+        // for all entries
+        for (int j = 0; j < pInfo.Count; j++)
+        {
+            max = Math.Max(pInfo[j].temp_max, max);
+            min = Math.Min(pInfo[j].temp_min, min);
+        }
+        return (min, max);
+    }
+
+    public void CreateWeatherGraph(GameObject ProfilMeteo, Color curveColor, Sprite markupChart, Color markupColor, List<Weather> pInfo = null)
+    {
+        var ar = ProfilMeteo.GetComponent<Weather_ShaderChart>();
+        if (ar == null)
+            ar = ProfilMeteo.AddComponent<Weather_ShaderChart>();
+        //--------------------------------------
+        if (pInfo == null)
+        {
+            pInfo = new List<Weather>();
+            for (int i = 0; i < CurrentWeather.weathers.Count; i++)
+            {
+                pInfo.Add(CurrentWeather.weathers[i]);
+            }
+        }
+        //--------------------------------------
+
+        int newSegmentX = 2;
+        int newSegmentY = 5;
+
+
+        Material material = new Material(Shader.Find("Unlit/Weather_ShaderChart"));
+        ar.m_Material = material;
+        ar.m_LineType = Weather_ShaderChart.LineType.CubicSpline;
+        ar.m_DrawLineType = Weather_ShaderChart.DrawLineType.DrawLine1;
+        ar.m_UseTransparency = true;
+        ar.m_XRes = 2048;
+        ar.m_YRes = 2048;
+        ar.m_TextDeltaX = 0.12f;
+        ar.m_TextDeltaY = 0.11f;
+        ar.markersLabelsFontSize = 14;
+        ar.m_RotX = 0;
+        ar.m_RenderingZone = ProfilMeteo.GetComponent<RectTransform>();
+
+
+
+        ar.m_UseCurveReduction = false;
+        material.SetColor("_CurveColor", curveColor);
+
+
+        var image = ProfilMeteo.GetComponent<UnityEngine.UI.Image>();
+        var rect = image.GetPixelAdjustedRect();
+        material.SetVector("_ImageTexelSize", new Vector4(1.0f / rect.width, 1.0f / rect.height, rect.width, rect.height));
+        // find min/max
+        var (pMinTemp, pMaxTemp) = GetMinimumMaximumTemp(pInfo);
+        float pLong = (float)(pInfo[pInfo.Count - 1].Date - pInfo[0].Date).TotalHours;
+        float minTemp = pMinTemp;
+        float maxTemp = pMaxTemp;
+        float extendY;
+        float minY;
+        float maxY;
+        // up/down + margins
+        extendY = (maxTemp - minTemp) * 0.2f;
+        minY = Mathf.Max(-20, minTemp - extendY);
+        maxY = maxTemp + extendY;
+
+        minY = Mathf.Max(-20, Mathf.Floor(minY / 10f));
+        minY = Mathf.Max(-20, Mathf.Floor(minY / 5f)) * 5;
+        if (minY > minTemp)
+            minY = Mathf.Max(0, minY - 50);
+        if (maxY < maxTemp)
+            maxY += 10;
+        // reset the range if it is empty
+        if (maxY - minY <= 0)
+        {
+            minY = Mathf.Max(0, minTemp - extendY);
+            maxY = maxTemp + extendY;
+        }
+
+
+        if (ar)
+        {
+            // set the material
+            //-----------------------------------------
+            if (image.material != ar.m_Material)
+                image.material = ar.m_Material;
+
+            //-----------------------------------------
+            // generate the graph, in ar space
+            ar.m_Positions.Clear();
+            ar.m_PositionsMax.Clear();
+            ar.m_PositionsMin.Clear();
+            float pos = 0;
+            float delta = maxY - minY;
+            ar.m_Positions.Add(new Vector2(0, (((int)(pInfo[0].temp + 0.5f)) - minY) / delta));
+            ar.m_PositionsMax.Add(new Vector2(0, (((int)(pInfo[0].temp_max + 0.5f)) - minY) / delta));
+            ar.m_PositionsMin.Add(new Vector2(0, (((int)(pInfo[0].temp_min + 0.5f)) - minY) / delta));
+            for (int i = 1; i < pInfo.Count; i++)
+            {
+                pos += (float)(pInfo[i].Date - pInfo[i - 1].Date).TotalHours / pLong;
+                ar.m_Positions.Add(new Vector2(pos, (((int)(pInfo[i].temp + 0.5f)) - minY) / delta));
+                ar.m_PositionsMax.Add(new Vector2(pos, (((int)(pInfo[i].temp_max + 0.5f)) - minY) / delta));
+                ar.m_PositionsMin.Add(new Vector2(pos, (((int)(pInfo[i].temp_min + 0.5f)) - minY) / delta));
+                ar.m_Pos.Add(pos);
+            }
+            maxY = Mathf.CeilToInt(maxY / 5F) * 5;
+            ar.SetAmplitud(pInfo[0].Date.Hour, pInfo[0].Date.Hour + pLong, minY, maxY, newSegmentX, newSegmentY);
+            //set the graph captions
+            ar.DrawCaptions("h", "°");
+        }
+        // create the overall texture in advance
+        if (ar)
+        {
+            ar.CreateTexture(
+                markupChart,
+                markupColor
+            );
+            if (image)
+            {
+                image.SetAllDirty();
+            }
+        }
+    }
+
+    public class WeatherData
+    {
+        public string cityName;
+        public string country;
+
+        public DateTime sunRise;
+        public DateTime sunSet;
+
+        public List<Weather> weathers;
+
+        public void Setup(SimpleJSON.JSONNode city)
+        {
+            country = (string)city["country"];
+            cityName = (string)city["name"];
+            sunRise = new DateTime(1970, 1, 1, 0, 0, 0, 0).AddSeconds((double)city["sunrise"].AsFloat);
+            sunSet = new DateTime(1970, 1, 1, 0, 0, 0, 0).AddSeconds((double)city["sunset"].AsFloat);
+            weathers = new List<Weather>();
+        }
+        public Weather GetClosestWeather(DateTime pDate)
+        {
+            TimeSpan closestDif = default;
+            if (weathers.Count == 0)
+                return null;
+            Weather pWeather = weathers[0];
+            TimeSpan curSpan;
+            for (int i = 0; i < weathers.Count; i++)
+            {
+                curSpan = weathers[i].Date - pDate;
+                if (curSpan < TimeSpan.Zero)
+                    curSpan = -curSpan;
+                if ((closestDif == TimeSpan.Zero)||(closestDif > curSpan))
+                {
+                    closestDif = curSpan;
+                    pWeather = weathers[i];
+                }
+                else if (curSpan > closestDif)
+                    return pWeather;
+            }
+            return pWeather;
+        }
+
+        public override string ToString()
+        {
+            string text = "";
+            switch (LanguageManager.CurrentLanguage)
+            {
+                case "en":
+                    text = "Here in " + cityName + " in " + country +
+                    ". Dawn is at " + sunRise + " and twilight is at " + sunSet;
+                    break;
+                case "es":
+                    text = "";
+                    break;
+                default:
+                    text = "A  " + cityName + " en " + country +
+                    ". le jour se lève à : " + sunRise + " et se couche à : " + sunSet;
+                    break;
+            }
+
+            return text;
+        }
+    }
+    public class Weather
+    {
+        public DateTime Date;
+        public string main;
+        public string description;
+        public string icon;
+
+        public float temp;
+        public float feels_like;
+        public float temp_min;
+        public float temp_max;
+        public float grnd_level; //pressuere air sol (en hPa)
+
+        public float cloud_density;
+
+        public float humidity;
+
+        public float wind_speed;
+        public float wind_deg;
+
+        public float rain_volume;
+        public float snow_volume;
+
+        public Weather(DateTime pDate)
+        {
+            Date = pDate;
+            temp = 0;
+            feels_like = 0;
+            temp_min = 0;
+            temp_max = 0;
+            humidity = 0;
+            grnd_level = 0;
+            main = null;
+            description = null;
+            icon = null;
+            cloud_density = 0;
+            wind_speed = 0;
+            wind_deg = 0;
+            rain_volume = 0;
+            snow_volume = 0;
+        }
+
+        public override string ToString()
+        {
+            return String.Format("Le {0} à {1}, il fera {2}°C. avec un vent de {3} m/s. Le temps sera : {4}",
+                Date.ToString("dd/MM"), Date.ToString("hh:mm tt"), temp, wind_speed, description);
+        }
+    }
+}
