@@ -1,0 +1,6 @@
+[System.Flags]
+public enum SeasonEnum
+{
+    SUMMER = 1,
+    WINTER = 2
+}
