@@ -286,7 +286,7 @@ public abstract class BaseApplication : MonoBehaviour
         main.transform.localScale = Vector3.one * ratio;
 
         DownloadModule dlModule = main.GetComponent<DownloadModule>();
-        dlModule.Setup(Style.GetStyle("DownloadModule"), null);
+        StartCoroutine(dlModule.Setup(Style.GetStyle("DownloadModule"), null));
         dlModule.Deactivate();
 
         mAllModules.Add(dlModule);

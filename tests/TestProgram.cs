@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the program once for the whole test run, as the Player does, on data written into a temporary folder:
+/// the shipped StreamingAssets, a small terrain, the config below, and every tests/TestData/json-fr/*.json file.
+/// A local HTTP server serves the folder "www" of the run.
+/// </summary>
+public static class TestProgram
+{
+    public static string Root { get; private set; }
+    public static string StreamingAssets { get; private set; }
+    public static string Www { get; private set; }
+    public static string ServerUrl { get; private set; }
+    public static string Today { get { return DateTime.Now.ToString("yyyyMMdd"); } }
+    public static string StartLog { get; private set; }
+
+    private static HttpListener sServer;
+
+    public static void Start()
+    {
+        if (Root != null)
+        {
+            Assert.True(LoadingManager.IsClosed, "the program did not start");
+            return;
+        }
+
+        Root = Path.Combine(Path.GetTempPath(), "pritetro-tests-" + Guid.NewGuid().ToString("N"));
+        StreamingAssets = Path.Combine(Root, "Assets", "StreamingAssets");
+        Www = Path.Combine(Root, "www");
+        Directory.CreateDirectory(Www);
+        string lProgramDir = AppDomain.CurrentDomain.BaseDirectory;
+        CopyDirectory(Path.Combine(lProgramDir, "Assets", "StreamingAssets"), StreamingAssets);
+        Directory.Delete(Path.Combine(StreamingAssets, "json-fr"), true);
+        StartServer();
+
+        // Each test class may prepare its served files before the start: static void PrepareData()
+        foreach (MethodInfo lPrepare in typeof(TestProgram).Assembly.GetTypes().Select(t => t.GetMethod("PrepareData", BindingFlags.Static | BindingFlags.Public)).Where(m => m != null))
+        {
+            lPrepare.Invoke(null, null);
+        }
+
+        // The data of each test class, named with today's date as downloaded data is, so that the download keeps it
+        Directory.CreateDirectory(Path.Combine(StreamingAssets, "json-fr"));
+        foreach (string lFile in Directory.GetFiles(Path.Combine(lProgramDir, "TestData", "json-fr")))
+        {
+            File.WriteAllText(Path.Combine(StreamingAssets, "json-fr", Today + "_" + Path.GetFileName(lFile)), Served(File.ReadAllText(lFile)));
+        }
+        File.WriteAllText(Path.Combine(StreamingAssets, "config", "config.json"), Served(File.ReadAllText(Path.Combine(lProgramDir, "TestData", "config.json"))));
+        TestTerrain.Write(Path.Combine(StreamingAssets, "terrain-test"));
+        File.WriteAllText(Path.Combine(StreamingAssets, "config", "terrainData.txt"), string.Join("\n",
+            "mnt_data_path=Assets/StreamingAssets/terrain-test/mnt",
+            "rgb_data_path=Assets/StreamingAssets/terrain-test/rgb",
+            "mnt_nodata_file_path=Assets/StreamingAssets/terrain/nodata.raw",
+            "rgb_nodata_file_path=Assets/StreamingAssets/terrain/nodata.dds",
+            "minmax_file_path=Assets/StreamingAssets/terrain-test/minmax.bin",
+            "boundaries_file_path=Assets/StreamingAssets/terrain-test/boundaries.txt",
+            "detail=120"));
+
+        Environment.CurrentDirectory = Root;
+        StandIn.SetDataPath(Path.Combine(Root, "Assets"));
+        Debug.Log("Test run in " + Root);
+        TextWriter lConsole = Console.Out;
+        StringWriter lLog = new StringWriter();
+        Console.SetOut(lLog);
+        try
+        {
+            Program.RegisterScenes();
+            SceneManager.LoadScene("SelectTemplate");
+            StandIn.RunUntil(() => LoadingManager.IsClosed, 300);
+        }
+        finally
+        {
+            Console.SetOut(lConsole);
+            StartLog = lLog.ToString();
+            Console.Write(StartLog);
+        }
+        Assert.True(LoadingManager.IsClosed, "the loading did not close");
+    }
+
+    /// <summary>
+    /// "{server}" in test data stands for the local HTTP server's address.
+    /// </summary>
+    public static string Served(string pText)
+    {
+        return pText.Replace("{server}", ServerUrl);
+    }
+
+    public static T Module<T>()
+    {
+        T lModule;
+        Assert.True(BaseApplication.GetModule(out lModule), typeof(T).Name + " is not set up");
+        return lModule;
+    }
+
+    /// <summary>
+    /// Navigates as a click on an item does, and lets the menus open.
+    /// </summary>
+    public static void NavigateTo(string pUrl)
+    {
+        BaseApplication.GetInstance().MenuMgr.NavigateTo(pUrl);
+        StandIn.Run(1f);
+    }
+
+    private static void StartServer()
+    {
+        TcpListener lFree = new TcpListener(IPAddress.Loopback, 0);
+        lFree.Start();
+        int lPort = ((IPEndPoint)lFree.LocalEndpoint).Port;
+        lFree.Stop();
+
+        ServerUrl = "http://127.0.0.1:" + lPort + "/";
+        sServer = new HttpListener();
+        sServer.Prefixes.Add(ServerUrl);
+        sServer.Start();
+        new Thread(() =>
+        {
+            while (sServer.IsListening)
+            {
+                HttpListenerContext lContext = sServer.GetContext();
+                string lPath = Path.Combine(Www, Uri.UnescapeDataString(lContext.Request.Url.AbsolutePath.TrimStart('/')));
+                if (File.Exists(lPath))
+                {
+                    byte[] lBytes = File.ReadAllBytes(lPath);
+                    lContext.Response.ContentLength64 = lBytes.Length;
+                    lContext.Response.OutputStream.Write(lBytes, 0, lBytes.Length);
+                }
+                else
+                {
+                    lContext.Response.StatusCode = 404;
+                }
+                lContext.Response.Close();
+            }
+        }) { IsBackground = true }.Start();
+    }
+
+    private static void CopyDirectory(string pFrom, string pTo)
+    {
+        Directory.CreateDirectory(pTo);
+        foreach (string lFile in Directory.GetFiles(pFrom))
+        {
+            File.Copy(lFile, Path.Combine(pTo, Path.GetFileName(lFile)));
+        }
+        foreach (string lDir in Directory.GetDirectories(pFrom))
+        {
+            CopyDirectory(lDir, Path.Combine(pTo, Path.GetFileName(lDir)));
+        }
+    }
+}
