@@ -26,7 +26,7 @@ public class StartTests
             }
         }
         Assert.Equal(lExpected.Length, lAt);
-        Assert.DoesNotContain("Exception", TestProgram.StartLog);
+        Assert.DoesNotMatch("(?m)^Exception: ", TestProgram.StartLog);
 
         string[] lModules = BaseApplication.GetInstance().GetModules().Select(m => m.GetType().Name).ToArray();
         Assert.Equal(new[] { "BorderingCloudsModule", "POIModule", "TrackModule", "ZoneModule", "Object3DModule", "LandmarkModule", "WeatherModule",

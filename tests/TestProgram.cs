@@ -14,7 +14,7 @@ using Xunit;
 /// <summary>
 /// Starts the program once for the whole test run, as the Player does, on data written into a temporary folder:
 /// the shipped StreamingAssets, a small terrain, the config below, and every tests/TestData/json-fr/*.json file.
-/// A local HTTP server serves the folder "www" of the run.
+/// A local HTTP server serves the folder "www" of the run ("{server}" in test data); "{smtp_port}" is a free port for a mail server.
 /// </summary>
 public static class TestProgram
 {
@@ -22,6 +22,7 @@ public static class TestProgram
     public static string StreamingAssets { get; private set; }
     public static string Www { get; private set; }
     public static string ServerUrl { get; private set; }
+    public static int SmtpPort { get; private set; }
     public static string Today { get { return DateTime.Now.ToString("yyyyMMdd"); } }
     public static string StartLog { get; private set; }
 
@@ -86,6 +87,10 @@ public static class TestProgram
             Console.Write(StartLog);
         }
         Assert.True(LoadingManager.IsClosed, "the loading did not close");
+
+        // The idle screen shows at the start, until a first tap closes it
+        Module<DynamicScreenModule>().Deactivate();
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(Root, true); } catch (IOException) { } };
     }
 
     /// <summary>
@@ -93,7 +98,7 @@ public static class TestProgram
     /// </summary>
     public static string Served(string pText)
     {
-        return pText.Replace("{server}", ServerUrl);
+        return pText.Replace("{server}", ServerUrl).Replace("{smtp_port}", SmtpPort.ToString());
     }
 
     public static T Module<T>()
@@ -112,14 +117,19 @@ public static class TestProgram
         StandIn.Run(1f);
     }
 
-    private static void StartServer()
+    public static int FreePort()
     {
         TcpListener lFree = new TcpListener(IPAddress.Loopback, 0);
         lFree.Start();
         int lPort = ((IPEndPoint)lFree.LocalEndpoint).Port;
         lFree.Stop();
+        return lPort;
+    }
 
-        ServerUrl = "http://127.0.0.1:" + lPort + "/";
+    private static void StartServer()
+    {
+        SmtpPort = FreePort();
+        ServerUrl = "http://127.0.0.1:" + FreePort() + "/";
         sServer = new HttpListener();
         sServer.Prefixes.Add(ServerUrl);
         sServer.Start();

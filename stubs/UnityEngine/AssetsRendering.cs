@@ -24,6 +24,7 @@ namespace UnityEngine
         public bool HasProperty(string name) { return mValues.ContainsKey(name); }
         public void SetFloat(string name, float value) { mValues[name] = value; }
         public void SetVector(string name, Vector4 value) { mValues[name] = value; }
+        public Vector4 GetVector(string name) { object v; return mValues.TryGetValue(name, out v) ? (Vector4)v : Vector4.zero; }
         public void SetColor(string name, Color value) { mValues[name] = value; }
         public void SetTexture(string name, Texture value) { mValues[name] = value; }
         public void SetBuffer(string name, ComputeBuffer value) { mValues[name] = value; }

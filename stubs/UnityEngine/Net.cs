@@ -80,6 +80,8 @@ namespace UnityEngine.Networking
                 HttpWebResponse r = (HttpWebResponse)e.Response;
                 mHttpError = true;
                 mError = "HTTP/1.1 " + (int)r.StatusCode + " " + r.StatusDescription;
+                // Unity hands an error's body to the download handler too (a DownloadHandlerFile writes it)
+                using (Stream s = r.GetResponseStream()) downloadHandler?.Receive(s);
             }
             catch (WebException e)
             {

@@ -60,7 +60,7 @@ namespace UnityEngine
         public T GetComponent<T>() { return mGameObject.GetComponent<T>(); }
         public T[] GetComponents<T>() { return mGameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return mGameObject.GetComponentInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return mGameObject.GetComponentsInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return mGameObject.Collect<T>(true, false, includeInactive); }
         public T GetComponentInParent<T>() { return mGameObject.Collect<T>(false, true, false).FirstOrDefault(); }
     }
 
@@ -75,8 +75,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        [NoClone] internal Action mUpdate, mLateUpdate;
-
         public Coroutine StartCoroutine(IEnumerator routine) { return PlayerLoop.StartCoroutine(this, routine); }
         public void StopCoroutine(Coroutine routine) { PlayerLoop.StopCoroutines(this, c => c == routine); }
         public void StopAllCoroutines() { PlayerLoop.StopCoroutines(this, c => true); }
@@ -135,7 +133,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public T[] GetComponents<T>() { return Collect<T>(false, false, true); }
         public T GetComponentInChildren<T>() { return Collect<T>(true, false, false).FirstOrDefault(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return Collect<T>(true, false, includeInactive); }
 
         // Components of this object, then (depth first) of its children or of its parents; inactive objects only when asked.
         internal T[] Collect<T>(bool children, bool parents, bool includeInactive)

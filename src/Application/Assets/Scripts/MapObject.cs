@@ -162,8 +162,9 @@ public abstract class MapObjectModule<T> : AMapModule where T : MapObject
     protected Style mStyle;
     protected readonly List<DataNode> mNodes = new List<DataNode>();
 
-    // Objets montrés par Select seulement : Unselect les recache
-    private readonly HashSet<DataNode> mShownBySelect = new HashSet<DataNode>();
+    // Un objet est visible tant qu'il est montré (par un menu) ou sélectionné
+    private readonly HashSet<DataNode> mShown = new HashSet<DataNode>();
+    private readonly HashSet<DataNode> mSelected = new HashSet<DataNode>();
 
     public override IEnumerator Setup(Style pStyle, List<DataNode> pNode = null)
     {
@@ -233,17 +234,17 @@ public abstract class MapObjectModule<T> : AMapModule where T : MapObject
 
     public override bool Show(DataNode pNode)
     {
-        mShownBySelect.Remove(pNode);
-        return SetVisible(pNode, true);
+        mShown.Add(pNode);
+        return UpdateVisibility(pNode);
     }
 
     public override bool Hide(DataNode pNode)
     {
-        mShownBySelect.Remove(pNode);
-        return SetVisible(pNode, false);
+        mShown.Remove(pNode);
+        return UpdateVisibility(pNode);
     }
 
-    private bool SetVisible(DataNode pNode, bool pVisible)
+    private bool UpdateVisibility(DataNode pNode)
     {
         T lObj = pNode.MapObject as T;
         if (lObj == null || lObj.gameObject == null)
@@ -251,7 +252,7 @@ public abstract class MapObjectModule<T> : AMapModule where T : MapObject
             return false;
         }
 
-        lObj.gameObject.SetActive(pVisible);
+        lObj.gameObject.SetActive(mShown.Contains(pNode) || mSelected.Contains(pNode));
         return true;
     }
 
@@ -286,39 +287,36 @@ public abstract class MapObjectModule<T> : AMapModule where T : MapObject
     }
 
     /// <summary>
-    /// Aspect sélectionné ; l'objet est montré s'il était caché
+    /// Aspect sélectionné ; l'objet reste visible jusqu'à Unselect
     /// </summary>
     public override bool Select(DataNode pNode)
     {
-        T lObj = pNode.MapObject as T;
-        if (lObj == null || lObj.gameObject == null)
-        {
-            return false;
-        }
-
-        if (!lObj.gameObject.activeSelf)
-        {
-            mShownBySelect.Add(pNode);
-            lObj.gameObject.SetActive(true);
-        }
-        SetLook(lObj, true);
-        return true;
+        return SetSelected(pNode, true);
     }
 
     public override bool Unselect(DataNode pNode)
     {
+        return SetSelected(pNode, false);
+    }
+
+    private bool SetSelected(DataNode pNode, bool pSelected)
+    {
         T lObj = pNode.MapObject as T;
         if (lObj == null || lObj.gameObject == null)
         {
             return false;
         }
 
-        SetLook(lObj, false);
-        if (mShownBySelect.Remove(pNode))
+        if (pSelected)
         {
-            lObj.gameObject.SetActive(false);
+            mSelected.Add(pNode);
         }
-        return true;
+        else
+        {
+            mSelected.Remove(pNode);
+        }
+        SetLook(lObj, pSelected);
+        return UpdateVisibility(pNode);
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Zones : une boîte de collision par zone, et les tampons que le terrain dessine :
+/// Zones : un objet par zone, et les tampons que le terrain dessine :
 /// - segments : les bords de chaque zone, 4 floats chacun (x1, z1, x2, z2, monde) ;
 /// - en-têtes : pour chaque tuile affichée, ses zones à suivre, 4 ints chacune
 ///   (1er segment de la zone, nombre de segments, 1 si sélectionnée sinon 0, 0).
@@ -20,9 +20,16 @@ public class ZoneModule : MapObjectModule<Zone>, INodeUpdateListener
     private readonly Dictionary<string, List<int>> mZonesByTile = new Dictionary<string, List<int>>();
     private readonly Dictionary<string, int> mHeaderOffsetByTile = new Dictionary<string, int>();
 
+    /// <summary>
+    /// Sans collider : un toucher choisit la zone par son polygone (MenuManager.ZoneSelection), pas par sa boîte
+    /// </summary>
     protected override GameObject CreateObject(Zone pZone)
     {
-        return CreateBoxOver(pZone.Points);
+        Vector3 lMin, lMax;
+        GetMinMax(pZone.Points, out lMin, out lMax);
+        GameObject lGo = new GameObject();
+        lGo.transform.position = (lMin + lMax) * 0.5f;
+        return lGo;
     }
 
     protected override void SetLook(Zone pZone, bool pSelected)

@@ -194,7 +194,7 @@ public class DownloadModule : MonoBehaviour, IModule
 		//Statistiques
 		StatisticModule statmod;
 		if (BaseApplication.GetModule(out statmod))
-			statmod.RegisterSimulation(mCurrentNode.Url);
+			statmod.SendInfo(mCurrentNode.Url);
 
 		yield return null;
     }

@@ -76,9 +76,15 @@ public class ProfilElevationScript : MonoBehaviour
     public void UpdateLanguage()
     {
         titleText.text = LanguageManager.GetValue("Simulation_Title");
-        simuButtons.playButton.GetComponentInChildren<Text>().text = LanguageManager.GetValue("Simulation_Play");
-        simuButtons.pauseButton.GetComponentInChildren<Text>().text = LanguageManager.GetValue("Simulation_Pause");
-        simuButtons.stopButton.GetComponentInChildren<Text>().text = LanguageManager.GetValue("Simulation_Stop");
+        SetText(simuButtons.playButton, "Simulation_Play");
+        SetText(simuButtons.pauseButton, "Simulation_Pause");
+        SetText(simuButtons.stopButton, "Simulation_Stop");
+    }
+
+    // Les boutons cachés gardent leur texte à jour
+    private static void SetText(Button pButton, string pKey)
+    {
+        pButton.GetComponentsInChildren<Text>(true)[0].text = LanguageManager.GetValue(pKey);
     }
 }
 

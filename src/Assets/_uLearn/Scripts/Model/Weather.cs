@@ -326,8 +326,8 @@ public sealed class WeatherInfos
         {
             country = (string)city["country"];
             cityName = (string)city["name"];
-            sunRise = new DateTime(1970, 1, 1, 0, 0, 0, 0).AddSeconds((double)city["sunrise"].AsFloat);
-            sunSet = new DateTime(1970, 1, 1, 0, 0, 0, 0).AddSeconds((double)city["sunset"].AsFloat);
+            sunRise = new DateTime(1970, 1, 1, 0, 0, 0, 0).AddSeconds(city["sunrise"].AsDouble).ToLocalTime();
+            sunSet = new DateTime(1970, 1, 1, 0, 0, 0, 0).AddSeconds(city["sunset"].AsDouble).ToLocalTime();
             weathers = new List<Weather>();
         }
         public Weather GetClosestWeather(DateTime pDate)
@@ -342,7 +342,7 @@ public sealed class WeatherInfos
                 curSpan = weathers[i].Date - pDate;
                 if (curSpan < TimeSpan.Zero)
                     curSpan = -curSpan;
-                if ((closestDif == TimeSpan.Zero)||(closestDif > curSpan))
+                if ((i == 0)||(closestDif > curSpan))
                 {
                     closestDif = curSpan;
                     pWeather = weathers[i];

@@ -1,0 +1,233 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using SimpleJSON;
+using UnityEngine;
+using Image = System.Drawing.Image;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+using ZXing.QrCode;
+
+/// <summary>
+/// The downloads of the start (data, media), a card's QR codes and mail, the statistics file.
+/// The data of this area is served as data.json, so the start downloads it.
+/// </summary>
+public class DownloadTests
+{
+    private const string cCardUrl = "/dl-fiches/dl-rando";
+
+    private static string StatsFile { get { return Path.Combine(TestProgram.Root, "Stats", "stats_" + TestProgram.Today + ".txt"); } }
+
+    public static void PrepareData()
+    {
+        File.WriteAllText(Path.Combine(TestProgram.Www, "data.json"), TestProgram.Served(@"{ ""menu"": [
+            { ""id"": ""dl-fiches"", ""name"": ""Téléchargements"", ""fiches"": [
+                { ""id"": ""dl-rando"", ""name"": ""Boucle du lac"", ""behaviour"": { ""main"": { ""template"": ""FicheRando"", ""style"": ""FicheRando"" } },
+                  ""content"": { ""id"": ""4021"", ""images"": [""{server}big.png"", ""{server}missing.png""],
+                    ""medias"": [{ ""url"": ""{server}guide.pdf"" }], ""pdf"": ""{server}guide.pdf"", ""gpx"": ""{server}trace.gpx"" } } ] } ] }"));
+        using (Bitmap lBig = new Bitmap(3000, 100))
+        {
+            lBig.Save(Path.Combine(TestProgram.Www, "big.png"), ImageFormat.Png);
+        }
+        Process.Start(new ProcessStartInfo("gs", "-q -dNOPAUSE -dBATCH -sDEVICE=pdfwrite -o guide.pdf -c \"<</PageSize [100 100]>> setpagedevice showpage showpage\"")
+            { WorkingDirectory = TestProgram.Www, UseShellExecute = false }).WaitForExit();
+
+        // Data of an older download, that a download without errors replaces
+        Directory.CreateDirectory(Path.Combine(TestProgram.StreamingAssets, "json-fr"));
+        File.WriteAllText(Path.Combine(TestProgram.StreamingAssets, "json-fr", "data_0.json"), @"{ ""menu"": [{ ""id"": ""dl-old"", ""name"": ""Ancien"" }] }");
+    }
+
+    [Fact]
+    public void DataDownloader_WritesTheDataOfTheDay_AndDeletesTheOlderFiles()
+    {
+        TestProgram.Start();
+        string lDir = Path.Combine(TestProgram.StreamingAssets, "json-fr");
+        Assert.Equal(File.ReadAllText(Path.Combine(TestProgram.Www, "data.json")), File.ReadAllText(Path.Combine(lDir, TestProgram.Today + "_data_0.json")));
+        Assert.False(File.Exists(Path.Combine(lDir, "data_0.json")));
+        Assert.Equal("Boucle du lac", DataManager.GetInstance().GetNode(cCardUrl).Name);
+        Assert.Null(DataManager.GetInstance().GetNode("dl-old"));
+    }
+
+    [Fact]
+    public void MediaManager_DownloadsShrinksAndConvertsTheMedia_AndDropsTheFailedOnes()
+    {
+        TestProgram.Start();
+        string lMedia = Path.Combine(TestProgram.Root, "Media");
+        Texture2D lBig = MediaManager.GetInstance().GetTexture("big");
+        Assert.Equal(new[] { 2048, 68 }, new[] { lBig.width, lBig.height });
+        using (Image lFile = Image.FromFile(Path.Combine(lMedia, "big.png")))
+        {
+            Assert.Equal(new[] { 2048, 68 }, new[] { lFile.Width, lFile.Height });
+        }
+        Assert.True(File.Exists(Path.Combine(lMedia, "guide.pdf")));
+        Assert.Equal(Path.Combine(lMedia, "guide_01.jpg"), MediaManager.GetInstance().GetFile("guide_01"));
+        Assert.True(File.Exists(Path.Combine(lMedia, "guide_02.jpg")));
+        Assert.False(File.Exists(Path.Combine(lMedia, "missing.png")));
+        Assert.Null(MediaManager.GetInstance().GetTexture("missing"));
+    }
+
+    [Fact]
+    public void DownloadModule_ShowsTheQRCodes_AndMailsTheCardToTheOffice()
+    {
+        TestProgram.Start();
+        DownloadModule lModule = TestProgram.Module<DownloadModule>();
+        Wake();
+        StringBuilder lReceived = new StringBuilder();
+        Process lServer = StartSmtpServer(TestProgram.SmtpPort, lReceived);
+        try
+        {
+            TestProgram.NavigateTo(cCardUrl);
+            Assert.True(lModule.gameObject.activeInHierarchy);
+            Assert.Equal(TestProgram.ServerUrl + "guide.pdf", Decode(lModule.PDF.sprite));
+            Assert.Equal(TestProgram.ServerUrl + "trace.gpx", Decode(lModule.GPX.sprite));
+
+            Tap(lModule.mailButton);
+            Assert.True(lModule.QRCodeAndButton_Window.gameObject.activeSelf);
+            Assert.True(lModule.firstValidation.gameObject.activeSelf);
+            Tap(lModule.firstValidation);
+            Tap(lModule.validateButton);
+            Assert.True(StandIn.RunUntil(() => lModule.final_Window.gameObject.activeSelf, 60));
+            Assert.True(lModule.Success.gameObject.activeSelf && !lModule.Fail.gameObject.activeSelf);
+            Assert.EndsWith(";" + cCardUrl + ";mail;Boucle du lac", File.ReadAllLines(StatsFile).Last());
+            Assert.True(SpinWait.SpinUntil(() => { lock (lReceived) return lReceived.ToString().Contains("END MESSAGE"); }, 10000), "no mail received");
+            string lMail = lReceived.ToString();
+            Assert.Contains("To: office@example.org", lMail);
+            Assert.Contains("Subject: Boucle du lac", lMail);
+            string lBody = lMail.Substring(lMail.IndexOf("\n\n") + 2, lMail.IndexOf("------------ END") - lMail.IndexOf("\n\n") - 2);
+            Assert.Equal(TestProgram.ServerUrl + "guide.pdf\n" + TestProgram.ServerUrl + "trace.gpx", Encoding.UTF8.GetString(Convert.FromBase64String(lBody)));
+
+            // The server gone, the connection is refused
+            lServer.Kill();
+            lServer.WaitForExit();
+            Tap(lModule.finishButton);
+            Tap(lModule.firstValidation);
+            Tap(lModule.validateButton);
+            Assert.True(StandIn.RunUntil(() => lModule.final_Window.gameObject.activeSelf, 60));
+            Assert.True(lModule.Fail.gameObject.activeSelf && !lModule.Success.gameObject.activeSelf);
+            Tap(lModule.finishButton);
+            Tap(lModule.backButton);
+            Assert.False(lModule.QRCodeAndButton_Window.gameObject.activeSelf);
+        }
+        finally
+        {
+            if (!lServer.HasExited)
+            {
+                lServer.Kill();
+            }
+            TestProgram.NavigateTo("/");
+        }
+        Assert.False(lModule.gameObject.activeSelf);
+
+        // Without an office mail, no send button
+        JSONNode lConfig = JSON.Parse(File.ReadAllText(Path.Combine(TestProgram.StreamingAssets, "config", "config.json")));
+        lConfig["office_mail"] = "";
+        string lPath = Path.Combine(TestProgram.Root, "config-nomail.json");
+        File.WriteAllText(lPath, lConfig.ToString());
+        ConfigurationManager.ChangeConfiguration(lPath);
+        GameObject lOther = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DownloadModule"));
+        try
+        {
+            StandIn.Step();
+            Assert.False(lOther.GetComponent<DownloadModule>().firstValidation.gameObject.activeSelf);
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(lOther);
+            ConfigurationManager.ChangeConfiguration("");
+            StandIn.Step();
+        }
+    }
+
+    [Fact]
+    public void StatisticModule_AppendsALinePerAction()
+    {
+        TestProgram.Start();
+        int lBefore = File.Exists(StatsFile) ? File.ReadAllLines(StatsFile).Length : 0;
+        StatisticModule lStats = TestProgram.Module<StatisticModule>();
+        lStats.RegisterConsultation(cCardUrl);
+        lStats.RegisterSimulation(cCardUrl);
+        lStats.SendInfo(cCardUrl);
+        string[] lLines = File.ReadAllLines(StatsFile).Skip(lBefore).ToArray();
+        Assert.Equal(new[] { "consultation", "simulation", "mail" }.Select(a => "dl-rando;4021;" + cCardUrl + ";" + a + ";Boucle du lac"),
+            lLines.Select(l => l.Substring(l.IndexOf(';') + 1)));
+        Assert.All(lLines, l => Assert.Equal(DateTime.Now.ToString("yyyy/MM/dd"), l.Substring(0, 10)));
+    }
+
+    private static Process StartSmtpServer(int pPort, StringBuilder pReceived)
+    {
+        Process lServer = new Process
+        {
+            StartInfo = new ProcessStartInfo("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:" + pPort)
+            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }
+        };
+        lServer.OutputDataReceived += (s, e) => { lock (pReceived) pReceived.AppendLine(e.Data); };
+        lServer.ErrorDataReceived += (s, e) => { };
+        lServer.Start();
+        lServer.BeginOutputReadLine();
+        lServer.BeginErrorReadLine();
+        Assert.True(SpinWait.SpinUntil(() =>
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", pPort))
+                {
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(50);
+                return false;
+            }
+        }, 10000), "the mail server did not start");
+        return lServer;
+    }
+
+    /// <summary>
+    /// Closes the idle screen and touches the header's logo (no button there): the timeout starts again.
+    /// </summary>
+    private static void Wake()
+    {
+        TestProgram.Module<DynamicScreenModule>().Deactivate();
+        TapAt(new Vector2(250, 1020));
+    }
+
+    private static void Tap(Component pTarget)
+    {
+        RectTransform lRect = (RectTransform)pTarget.transform;
+        Rect lArea = lRect.rect;
+        TapAt(lRect.TransformPoint(new Vector2(lArea.x + lArea.width / 2, lArea.y + lArea.height / 2)));
+    }
+
+    private static void TapAt(Vector2 pAt)
+    {
+        StandIn.SetMouse(pAt, true);
+        StandIn.Step();
+        StandIn.SetMouse(pAt, false);
+        StandIn.Step();
+    }
+
+    /// <summary>
+    /// Reads a QR code sprite back (texture rows go upwards).
+    /// </summary>
+    private static string Decode(Sprite pSprite)
+    {
+        Texture2D lTexture = pSprite.texture;
+        UnityEngine.Color[] lPixels = lTexture.GetPixels();
+        byte[] lGray = new byte[lPixels.Length];
+        for (int i = 0; i < lPixels.Length; i++)
+        {
+            int lRow = lTexture.height - 1 - i / lTexture.width;
+            lGray[lRow * lTexture.width + i % lTexture.width] = (byte)(lPixels[i].g * 255);
+        }
+        LuminanceSource lSource = new RGBLuminanceSource(lGray, lTexture.width, lTexture.height, RGBLuminanceSource.BitmapFormat.Gray8);
+        return new QRCodeReader().decode(new BinaryBitmap(new HybridBinarizer(lSource))).Text;
+    }
+}

@@ -1,0 +1,104 @@
+using System.IO;
+using System.Linq;
+using SimpleJSON;
+using Terrain_AutoDDS;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The terrain (WorldModule) as BaseApplication sets it up on the run's terrain (tests/TestTerrain.cs):
+/// tiles streamed around the viewer, their heightmaps, the coordinates, the seasons, the limits.
+/// </summary>
+public class TerrainTests
+{
+    [Fact]
+    public void World_StreamsTheTilesAroundTheViewer_AndAnswersAltitudesCoordinatesAndSeasons()
+    {
+        TestProgram.Start();
+        WorldModule lWorld = (WorldModule)BaseApplication.GetInstance().WorldMng;
+        ICoordinatesSystem lCoord = BaseApplication.GetInstance().CoordSystem;
+        Assert.True(lWorld.IsReady());
+        Transform lCamera = BaseApplication.GetInstance().CameraMgr.transform;
+        Vector3 lSavedPos = lCamera.position;
+        Quaternion lSavedRot = lCamera.rotation;
+        try
+        {
+            // 900 above the middle, looking down: "0" is near enough (1000) to split, its children (5.5 high) are beyond 800
+            lCamera.position = new Vector3(0, 900, 0);
+            lCamera.rotation = Quaternion.Euler(90, 0, 0);
+            string[] lExpected = { "00", "01", "02", "03" };
+            Assert.True(StandIn.RunUntil(() => ShownTiles(lWorld).SequenceEqual(lExpected), 10), "shown: " + string.Join(",", ShownTiles(lWorld)));
+            Assert.Equal(lExpected, lWorld.GetActiveTiles().OrderBy(n => n));
+
+            Assert.All(lWorld.GetTiles().Where(t => t.activeSelf), t => Assert.Equal(8, t.layer));
+            GameObject lTile = lWorld.GetTiles().First(t => t.name == "02");
+            Assert.Equal(new Vector3(1250, 0, 1250), lTile.transform.position);
+            Assert.Equal(new Vector3(250, 1, 250), lTile.transform.localScale);
+            Assert.Equal(new Vector3(10, 5.5f, 10), lTile.GetComponent<BoxCollider>().size);
+            Assert.Equal(new Vector3(0, 2.75f, 0), lTile.GetComponent<BoxCollider>().center);
+
+            // Row 10, column 20 of tile "02" (x 0..2500 west to east, z 2500..0 north to south) is 10 * 10 + 20 = 120 m
+            Vector3 lPoint = new Vector3(2500f * 20.3f / 64f, 0, 2500f * (64f - 10.3f) / 64f);
+            Assert.Equal("02", lWorld.GetTileNameUnder(lPoint));
+            Assert.Equal(120f, lWorld.GetTerrainAltitudeUnder(lPoint) / lCoord.Scale, 3);
+            Assert.Equal(10f - 120f * lCoord.Scale, lWorld.GetAltitudeFromGround(lPoint + Vector3.up * 10f), 3);
+            TileNameAndUV lFinest = lWorld.GetFinestTileNameAndUVUnder(lPoint);
+            Assert.Equal("020212100300", lFinest.name);
+            Assert.Equal(0.8f, lFinest.uv[0], 3);
+            Assert.Equal(0.2f, lFinest.uv[1], 3);
+
+            // The kiosk is the middle of the world
+            Vector3 lKiosk = lCoord.GPSToWorld(new GPSCoords(1000000, 128, 6543000));
+            Assert.Equal(new Vector3(0, 1, 0), lKiosk);
+            GPSCoords lBack = lCoord.WorldToGPS(lKiosk);
+            Assert.Equal(new Vector3(1000000, 128, 6543000), new Vector3(lBack.longitude, lBack.altitude, lBack.latitude));
+
+            lWorld.SetMode(2);
+            Assert.All(lWorld.GetTiles(), t => Assert.Same(lWorld.summerMat, t.GetComponent<MeshRenderer>().material));
+            lWorld.SetMode(3);
+            Assert.All(lWorld.GetTiles(), t => Assert.Same(lWorld.winterMat, t.GetComponent<MeshRenderer>().material));
+        }
+        finally
+        {
+            lWorld.SetMode(Season.selectedSeason == SeasonEnum.WINTER ? 3 : 2);
+            lCamera.position = lSavedPos;
+            lCamera.rotation = lSavedRot;
+            StandIn.Run(1f);
+        }
+    }
+
+    [Fact]
+    public void World_WithoutBoundariesFile_TakesTheConfiguredOffsetAndLimits()
+    {
+        TestProgram.Start();
+        WorldModule lWorld = (WorldModule)BaseApplication.GetInstance().WorldMng;
+
+        // A configuration whose terrain starts 12800 m further east than the boundaries file says
+        string lConfigPath = Path.Combine(TestProgram.Root, "terrain-config.json");
+        JSONNode lConfig = JSON.Parse(File.ReadAllText(Path.Combine(TestProgram.StreamingAssets, "config", "config.json")));
+        lConfig["offset"][0] = 692800;
+        lConfig["terrain_limits"] = JSON.Parse("[-50, 60, -70, 80]");
+        File.WriteAllText(lConfigPath, lConfig.ToString());
+        try
+        {
+            ConfigurationManager.ChangeConfiguration(lConfigPath);
+            lWorld.SetLimits(WorldModule.ReadTerrainBoundariesData(Path.Combine(TestProgram.Root, "no-boundaries.txt")));
+            Assert.Equal(new Vector2(-1012800, -6543000), lWorld.Offset);
+            Assert.Equal(new Vector4(-50, 60, -70, 80), lWorld.summerMat.GetVector("_Limits"));
+            Assert.Equal(new Vector4(-50, 60, -70, 80), lWorld.winterMat.GetVector("_Limits"));
+        }
+        finally
+        {
+            ConfigurationManager.ChangeConfiguration("");
+            lWorld.SetLimits(WorldModule.ReadTerrainBoundariesData(ConfigurationManager.boundariesFilePath));
+        }
+        // The boundaries file: 980000..1020000 x 6523000..6563000 around the kiosk at (1000000, 6543000)
+        Assert.Equal(new Vector2(-1000000, -6543000), lWorld.Offset);
+        Assert.Equal(new Vector4(-156.25f, 156.25f, -156.25f, 156.25f), lWorld.summerMat.GetVector("_Limits"));
+    }
+
+    private static string[] ShownTiles(WorldModule pWorld)
+    {
+        return pWorld.GetTiles().Where(t => t.activeSelf).Select(t => t.name).OrderBy(n => n).ToArray();
+    }
+}
