@@ -3,8 +3,9 @@ using Xunit;
 
 /// <summary>
 /// Taps on the map (TouchManager, MenuManager.OnTouchClick) on the objects of tests/TestData/json-fr/map.json:
-/// the hike's track runs east then north from Lambert (1003000, 6540000), the POI map-prive (not selectable) lies on it,
-/// the zone is a quadrilateral west of the track, whose corner cuts into the track's box.
+/// the hike's track runs east then north from Lambert (1003000, 6539400), the POI map-prive (not selectable) lies on it,
+/// the zone is a quadrilateral west of the track, whose corner cuts into the track's box. The taps stay in the band
+/// of the screen (y 270 to 430) that no view covers.
 /// </summary>
 public class MapTapTests
 {
@@ -14,11 +15,11 @@ public class MapTapTests
         Open("/map-lieux");
         Assert.Equal("/map-lieux/map-poi", TapAt(OnScreen("map-poi")));
         Open("/map-lieux");
-        Assert.Equal("/map-lieux/map-rando", TapAt(At(1004500, 6540000) + new Vector2(0, 10)));
+        Assert.Equal("/map-lieux/map-rando", TapAt(At(1004000, 6539400) + new Vector2(0, 10)));
         Open("/map-lieux");
-        Assert.Equal("/map-lieux/map-zone", TapAt(At(1002500, 6543000)));
+        Assert.Equal("/map-lieux/map-zone", TapAt(At(1002500, 6540500)));
         Open("/map-lieux");
-        Assert.Equal("/map-lieux", TapAt(At(1001000, 6539500)));
+        Assert.Equal("/map-lieux", TapAt(At(1001000, 6540500)));
         TestProgram.NavigateTo("/");
     }
 
@@ -27,7 +28,7 @@ public class MapTapTests
     {
         Open("/map-lieux");
         // 20 and 50 px above the line: the nearest points on the track are 27 and 74 px away on screen
-        Vector2 lOnTrack = At(1005000, 6540000);
+        Vector2 lOnTrack = At(1004500, 6539400);
         Assert.Equal("/map-lieux/map-rando", TapAt(lOnTrack + new Vector2(0, 20)));
         Open("/map-lieux");
         Assert.Equal("/map-lieux", TapAt(lOnTrack + new Vector2(0, 50)));
@@ -37,13 +38,13 @@ public class MapTapTests
     [Fact]
     public void Tap_FarFromTheTrack_FallsBackToTheZoneWhosePolygonHoldsTheTerrainPoint()
     {
-        // In the track's box, 3 km from its line, inside the zone
+        // In the track's box, 1.3 km from its line, inside the zone
         Open("/map-lieux");
-        Assert.Equal("/map-lieux/map-zone", TapAt(At(1003250, 6543000)));
+        Assert.Equal("/map-lieux/map-zone", TapAt(At(1003200, 6540600)));
 
         // In the zone's bounding box, outside its polygon
         Open("/map-lieux");
-        Assert.Equal("/map-lieux", TapAt(At(1003700, 6539500)));
+        Assert.Equal("/map-lieux", TapAt(At(1003600, 6539100)));
         TestProgram.NavigateTo("/");
     }
 
@@ -61,7 +62,7 @@ public class MapTapTests
 
         // The hike's elevation profile, at the bottom of the screen, covers the zone's south end
         Open("/map-lieux/map-rando");
-        Assert.Equal("/map-lieux/map-rando", TapAt(At(1002400, 6538300)));
+        Assert.Equal("/map-lieux/map-rando", TapAt(At(1002300, 6538700)));
         TestProgram.NavigateTo("/");
     }
 
@@ -71,7 +72,7 @@ public class MapTapTests
     public static void Open(string pUrl)
     {
         TestProgram.Start();
-        Tap(At(1001000, 6539500));
+        Tap(At(1001000, 6540500));
         TestProgram.NavigateTo(pUrl);
     }
 

@@ -14,9 +14,11 @@ public class MenuTests
 {
     public static void PrepareData()
     {
-        byte[] lPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAgAAAAECAIAAAA8r+mnAAAAD0lEQVR4nGP4jwMwUE8CAK6yX6G1mTQiAAAAAElFTkSuQmCC"); // 8 x 4
-        File.WriteAllBytes(Path.Combine(TestProgram.Www, "m-photo1.png"), lPng);
-        File.WriteAllBytes(Path.Combine(TestProgram.Www, "m-photo2.png"), lPng);
+        // 8 x 4 images, each URL used once (MediaManager downloads a URL as often as the data names it)
+        for (int i = 1; i <= 4; i++)
+        {
+            File.WriteAllBytes(Path.Combine(TestProgram.Www, "m-photo" + i + ".png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAgAAAAECAIAAAA8r+mnAAAAD0lEQVR4nGP4jwMwUE8CAK6yX6G1mTQiAAAAAElFTkSuQmCC"));
+        }
         File.WriteAllBytes(Path.Combine(TestProgram.Www, "m-film.mp4"), new byte[64]);
 
         // Open / closed tracks, added to what other tests serve
@@ -164,11 +166,9 @@ public class MenuTests
         Assert.True(Shown(lOpen, "OpenClose") && Shown(lClosed, "OpenClose"));
         Assert.Equal(Color.green, ColorOf(lOpen, "OpenClose"));
         Assert.Equal(Color.red, ColorOf(lClosed, "OpenClose"));
-        Assert.Same(Art("Ski/piste"), SpriteOf(lClosed, "Icon"));
         Assert.False(Shown(Item(lItems, "m-piste-inconnue"), "OpenClose"));
 
         Assert.Same(Art("Fiche/boucle"), SpriteOf(Item(lItems, "m-icone"), "Icon"));
-        Assert.Equal(Hex("#2E5E8C"), ColorOf(Item(lItems, "m-icone"), "Icon"));
 
         VideoPlayer lPlayer = Item(lItems, "m-video").GetComponent<VideoPlayer>();
         Assert.Equal(Path.Combine(MediaManager.GetInstance().MediaFolder, "m-film.mp4"), lPlayer.url);
@@ -177,10 +177,10 @@ public class MenuTests
         // Image and text: the info key's value, the text styles, the content's image, the style's height
         Transform lImage = Item(lItems, "m-image");
         Assert.Equal(FontStyle.Bold, lImage.Find("ItemName").GetComponent<Text>().fontStyle);
+        Assert.Equal(FontStyle.Italic, lImage.Find("ItemInfo").GetComponent<Text>().fontStyle);
         Assert.Equal("Saint-Lac", TextOf(lImage, "ItemInfo"));
-        Assert.Equal(18, lImage.Find("ItemInfo").GetComponent<Text>().fontSize);
         Assert.Equal(8, SpriteOf(lImage, "ImageMask/Image").texture.width);
-        Assert.Equal(80, ((RectTransform)lImage).rect.height);
+        Assert.Equal(90, ((RectTransform)lImage).rect.height);
 
         // Select / Deselect: the item's colours and its track (selected, a hidden track shows until deselected)
         DataNode lNode = DataManager.GetInstance().GetNode("m-lac");

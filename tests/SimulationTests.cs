@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The trail simulation on the hike map-rando of tests/TestData/json-fr/map.json: 3 km east, then 3.5 km north.
+/// The trail simulation on the hike map-rando of tests/TestData/json-fr/map.json: 3 km east, then 2.1 km north.
 /// The walker goes 80 m/s at x1 (1.6 m per frame).
 /// </summary>
 public class SimulationTests
@@ -47,15 +47,15 @@ public class SimulationTests
         Assert.True(Vector3.Distance(lCamPaused, lCam.GetPos()) > 0.1f);
         Assert.Equal(Flat(lCamPaused - lHeld).magnitude, Flat(lCam.GetPos() - lHeld).magnitude, 2);
 
-        // Scrubbing: a press at 60 % of the slider puts the walker 3.9 km along, 900 m up the north leg
+        // Scrubbing: a press at 80 % of the slider puts the walker 4.08 km along, 1080 m up the north leg
         RectTransform lSlider = (RectTransform)lProfil.sliderScript.transform;
-        Vector2 lAt = lSlider.TransformPoint(new Vector3(lSlider.rect.x + 0.6f * lSlider.rect.width, lSlider.rect.y + 0.5f * lSlider.rect.height, 0));
+        Vector2 lAt = lSlider.TransformPoint(new Vector3(lSlider.rect.x + 0.8f * lSlider.rect.width, lSlider.rect.y + 0.5f * lSlider.rect.height, 0));
         StandIn.SetMouse(lAt, true);
         StandIn.Run(0.04f);
         lWalker = lSimu.walker.position;
         Assert.Equal(lTrack[1].x, lWalker.x, 3);
-        Assert.Equal(900, (lWalker.z - lTrack[1].z) / lScale, 0);
-        AssertLabels(lProfil, lWalker, 3900);
+        Assert.Equal(1080, (lWalker.z - lTrack[1].z) / lScale, 0);
+        AssertLabels(lProfil, lWalker, 4080);
         StandIn.SetMouse(lAt, false);
         StandIn.Step();
 

@@ -155,7 +155,7 @@ public class Zone : MapObject
 
 /// <summary>
 /// Module affichant les objets cartographiques d'un type : un objet 3D enfant du module par objet,
-/// avec un BoxCollider et un PritetroSelectable. Les objets sont cachés jusqu'à ce qu'on les montre.
+/// avec un PritetroSelectable (et un BoxCollider pour les points et les tracés). Les objets sont cachés jusqu'à ce qu'on les montre.
 /// </summary>
 public abstract class MapObjectModule<T> : AMapModule where T : MapObject
 {
@@ -187,7 +187,7 @@ public abstract class MapObjectModule<T> : AMapModule where T : MapObject
     }
 
     /// <summary>
-    /// Crée l'objet 3D (avec son BoxCollider) d'un objet cartographique
+    /// Crée l'objet 3D (avec son BoxCollider pour un point ou un tracé) d'un objet cartographique
     /// </summary>
     protected abstract GameObject CreateObject(T pObj);
 

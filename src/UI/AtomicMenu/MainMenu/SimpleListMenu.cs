@@ -196,10 +196,6 @@ public class SimpleListMenu : MonoBehaviour, IMenu<SimpleListMenuStyle, SimpleLi
 
     public IEnumerator OnClose()
     {
-        // cache les objets 3D de la liste avant que le menu suivant ne montre (ou sélectionne) les siens
-        BaseApplication.GetInstance().Disp3D.HideData(CurrentData.Children, CurrentData.Name);
-        BaseApplication.GetInstance().Disp3D.RemoveGroup(CurrentData.Name, CurrentData.Children);
-
         float lStartTime = Time.time;
         float lTime = 0;
         while (lTime < 1)
@@ -211,6 +207,9 @@ public class SimpleListMenu : MonoBehaviour, IMenu<SimpleListMenuStyle, SimpleLi
         }
         RectTr.offsetMin = new Vector2(-500, 0);
         RectTr.offsetMax = new Vector2(-500, 0);
+
+        BaseApplication.GetInstance().Disp3D.HideData(CurrentData.Children, CurrentData.Name);
+        BaseApplication.GetInstance().Disp3D.RemoveGroup(CurrentData.Name, CurrentData.Children);
 
         // garde la position de la liste et les items pour la prochaine ouverture
         sSavedPositions[CurrentData.Url] = mContent.anchoredPosition;
