@@ -1,3 +1,4 @@
+using static TestProgram;
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -188,30 +189,6 @@ public class DownloadTests
             }
         }, 10000), "the mail server did not start");
         return lServer;
-    }
-
-    /// <summary>
-    /// Closes the idle screen and touches the header's logo (no button there): the timeout starts again.
-    /// </summary>
-    private static void Wake()
-    {
-        TestProgram.Module<DynamicScreenModule>().Deactivate();
-        TapAt(new Vector2(250, 1020));
-    }
-
-    private static void Tap(Component pTarget)
-    {
-        RectTransform lRect = (RectTransform)pTarget.transform;
-        Rect lArea = lRect.rect;
-        TapAt(lRect.TransformPoint(new Vector2(lArea.x + lArea.width / 2, lArea.y + lArea.height / 2)));
-    }
-
-    private static void TapAt(Vector2 pAt)
-    {
-        StandIn.SetMouse(pAt, true);
-        StandIn.Step();
-        StandIn.SetMouse(pAt, false);
-        StandIn.Step();
     }
 
     /// <summary>

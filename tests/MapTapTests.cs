@@ -72,16 +72,8 @@ public class MapTapTests
     public static void Open(string pUrl)
     {
         TestProgram.Start();
-        Tap(At(1001000, 6540500));
+        TestProgram.TapAt(At(1001000, 6540500));
         TestProgram.NavigateTo(pUrl);
-    }
-
-    public static void Tap(Vector2 pPosition)
-    {
-        StandIn.SetMouse(pPosition, true);
-        StandIn.Step();
-        StandIn.SetMouse(pPosition, false);
-        StandIn.Step();
     }
 
     /// <summary>
@@ -89,7 +81,7 @@ public class MapTapTests
     /// </summary>
     private static string TapAt(Vector2 pPosition)
     {
-        Tap(pPosition);
+        TestProgram.TapAt(pPosition);
         StandIn.Run(1f);
         return BaseApplication.GetInstance().MenuMgr.CurrentUrl;
     }

@@ -1,3 +1,4 @@
+using static TestProgram;
 using System;
 using System.IO;
 using System.Linq;
@@ -56,29 +57,10 @@ public class MenuTests
         return new Color32((byte)(lRgb >> 16), (byte)(lRgb >> 8), (byte)lRgb, 255);
     }
 
-    static void TapAt(Vector2 pPosition)
-    {
-        StandIn.SetMouse(pPosition, true);
-        StandIn.Step();
-        StandIn.SetMouse(pPosition, false);
-        StandIn.Step();
-    }
-
     static void Tap(Transform pTarget)
     {
-        Rect lRect = ((RectTransform)pTarget).rect;
-        TapAt(pTarget.TransformPoint(new Vector3(lRect.x + lRect.width / 2, lRect.y + lRect.height / 2, 0)));
+        TestProgram.Tap(pTarget);
         StandIn.Run(1f);
-    }
-
-    /// <summary>
-    /// Closes the idle screen and touches the logo / header (no button there): the timeout starts again.
-    /// </summary>
-    static void Wake()
-    {
-        TestProgram.Start();
-        TestProgram.Module<DynamicScreenModule>().Deactivate();
-        TapAt(new Vector2(250, 1020));
     }
 
     [Fact]

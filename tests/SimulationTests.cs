@@ -113,7 +113,7 @@ public class SimulationTests
 
     private static void Tap(Button pButton)
     {
-        MapTapTests.Tap(pButton.transform.position);
+        TestProgram.TapAt(pButton.transform.position);
     }
 
     /// <summary>

@@ -126,6 +126,37 @@ public static class TestProgram
         return lPort;
     }
 
+    /// <summary>
+    /// A tap: pressed one frame, released the next.
+    /// </summary>
+    public static void TapAt(Vector2 pPosition)
+    {
+        StandIn.SetMouse(pPosition, true);
+        StandIn.Step();
+        StandIn.SetMouse(pPosition, false);
+        StandIn.Step();
+    }
+
+    /// <summary>
+    /// A tap in the middle of a UI element.
+    /// </summary>
+    public static void Tap(Component pTarget)
+    {
+        RectTransform lRect = (RectTransform)pTarget.transform;
+        Rect lArea = lRect.rect;
+        TapAt(lRect.TransformPoint(new Vector3(lArea.x + lArea.width / 2, lArea.y + lArea.height / 2, 0)));
+    }
+
+    /// <summary>
+    /// Closes the idle screen and touches the header's logo (no button there): the timeout starts again.
+    /// </summary>
+    public static void Wake()
+    {
+        Start();
+        Module<DynamicScreenModule>().Deactivate();
+        TapAt(new Vector2(250, 1020));
+    }
+
     private static void StartServer()
     {
         SmtpPort = FreePort();

@@ -52,12 +52,7 @@ public class WeatherTests
 
     private static void Tap(RectTransform pTarget)
     {
-        Rect lRect = pTarget.rect;
-        Vector3 lAt = pTarget.TransformPoint(new Vector3(lRect.x + lRect.width / 2, lRect.y + lRect.height / 2, 0));
-        StandIn.SetMouse(lAt, true);
-        StandIn.Step();
-        StandIn.SetMouse(lAt, false);
-        StandIn.Step();
+        TestProgram.Tap(pTarget);
         StandIn.Run(0.5f);
     }
 

@@ -8,11 +8,11 @@ using UnityEngine.Networking;
 /// Ouverture / fermeture des pistes : télécharge au démarrage chaque flux de ConfigurationManager.GetOpenCloseUrl(),
 /// un objet JSON {"identifiant": true | false, ...} (true : ouvert).
 /// </summary>
-public class OpenCloseModule : MonoBehaviour, IModule
+public class OpenCloseModule : PlainModule
 {
     private readonly Dictionary<string, bool> mOpenById = new Dictionary<string, bool>();
 
-    public IEnumerator Setup(Style pStyle, List<DataNode> pNode = null)
+    public override IEnumerator Setup(Style pStyle, List<DataNode> pNode = null)
     {
         foreach (string lUrl in ConfigurationManager.GetOpenCloseUrl())
         {
@@ -38,28 +38,5 @@ public class OpenCloseModule : MonoBehaviour, IModule
     public bool GetInfoIfExists(string pId, out bool pOpen)
     {
         return mOpenById.TryGetValue(pId, out pOpen);
-    }
-
-    public void Activate()
-    {
-        gameObject.SetActive(true);
-    }
-
-    public void Deactivate()
-    {
-        gameObject.SetActive(false);
-    }
-
-    public bool SetMode(int pMode)
-    {
-        return true;
-    }
-
-    public void UpdateModule()
-    {
-    }
-
-    public void UpdateLanguage()
-    {
     }
 }
