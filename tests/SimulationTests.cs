@@ -133,7 +133,9 @@ public class SimulationTests
     private static void AssertLabels(ProfilElevationScript pProfil, Vector3 pWalker, float pCoveredMetres)
     {
         float lScale = BaseApplication.GetInstance().CoordSystem.Scale;
-        Assert.Equal((int)(pWalker.y / lScale) + "m", pProfil.sliderScript.transform.Find("Altitude").GetComponent<Text>().text);
+        // The hike runs on the test terrain's plateau
+        Assert.Equal(TestTerrain.PlateauAltitude, pWalker.y / lScale, 2);
+        Assert.Equal(TestTerrain.PlateauAltitude + "m", pProfil.sliderScript.transform.Find("Altitude").GetComponent<Text>().text);
         string lDistance = pProfil.sliderScript.transform.Find("Distance").GetComponent<Text>().text;
         Assert.EndsWith(" Km", lDistance);
         Assert.InRange(float.Parse(lDistance.Replace(" Km", "")), pCoveredMetres / 1000 - 0.08f, pCoveredMetres / 1000 + 0.08f);
