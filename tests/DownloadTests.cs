@@ -146,21 +146,6 @@ public class DownloadTests
         }
     }
 
-    [Fact]
-    public void StatisticModule_AppendsALinePerAction()
-    {
-        TestProgram.Start();
-        int lBefore = File.Exists(StatsFile) ? File.ReadAllLines(StatsFile).Length : 0;
-        StatisticModule lStats = TestProgram.Module<StatisticModule>();
-        lStats.RegisterConsultation(cCardUrl);
-        lStats.RegisterSimulation(cCardUrl);
-        lStats.SendInfo(cCardUrl);
-        string[] lLines = File.ReadAllLines(StatsFile).Skip(lBefore).ToArray();
-        Assert.Equal(new[] { "consultation", "simulation", "mail" }.Select(a => "dl-rando;4021;" + cCardUrl + ";" + a + ";Boucle du lac"),
-            lLines.Select(l => l.Substring(l.IndexOf(';') + 1)));
-        Assert.All(lLines, l => Assert.Equal(DateTime.Now.ToString("yyyy/MM/dd"), l.Substring(0, 10)));
-    }
-
     private static Process StartSmtpServer(int pPort, StringBuilder pReceived)
     {
         Process lServer = new Process

@@ -245,8 +245,7 @@ public class MenuTests
         File.WriteAllText(lStyles, File.ReadAllText(Path.Combine(TestProgram.StreamingAssets, "styles", "base.json")).Replace("\"#FFFFFFE6\"", "\"#102030FF\""));
         try
         {
-            BaseApplication.GetInstance().SwitchApplication(lConfig, lStyles);
-            Assert.True(StandIn.RunUntil(() => LoadingManager.IsClosed, 120));
+            Assert.Contains(TestProgram.cLoaded, TestProgram.RunUntilLoaded(() => BaseApplication.GetInstance().SwitchApplication(lConfig, lStyles), 120));
             Assert.Equal(90, ConfigurationManager.Timeout);
             Assert.Same(lWorld, BaseApplication.GetInstance().WorldMng);
             Assert.NotSame(lOldNode, DataManager.GetInstance().GetNode("m-lac"));
@@ -262,8 +261,7 @@ public class MenuTests
         }
         finally
         {
-            BaseApplication.GetInstance().SwitchApplication("", "");
-            Assert.True(StandIn.RunUntil(() => LoadingManager.IsClosed, 120));
+            Assert.Contains(TestProgram.cLoaded, TestProgram.RunUntilLoaded(() => BaseApplication.GetInstance().SwitchApplication("", ""), 120));
         }
         Assert.Equal(60, ConfigurationManager.Timeout);
     }

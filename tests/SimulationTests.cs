@@ -68,11 +68,10 @@ public class SimulationTests
 
         // The end of the track: the walker goes, the camera comes back where it was
         Assert.True(StandIn.RunUntil(() => !lSimu.isPlaying, 5));
-        StandIn.Run(lCam.animationDuration + 0.1f);
+        Assert.True(StandIn.RunUntil(() => lCam.Mode == CamMode.Basic, 5));
         Assert.True(lSimu.walker == null);
         Assert.True(Vector3.Distance(lCamPosition, lCam.GetPos()) < 0.01f);
         Assert.True(Vector3.Distance(lCamRotation * Vector3.forward, lCam.transform.forward) < 0.001f);
-        Assert.Equal(CamMode.Basic, lCam.Mode);
         Assert.True(lProfil.simuButtons.playButton.gameObject.activeSelf && !lProfil.simuButtons.stopButton.gameObject.activeSelf);
         string lStats = Path.Combine(TestProgram.Root, "Stats", "stats_" + TestProgram.Today + ".txt");
         Assert.EndsWith(";/map-lieux/map-rando;simulation;Le tour du plateau", File.ReadAllLines(lStats).Last());
@@ -105,7 +104,7 @@ public class SimulationTests
         }
 
         Tap(lProfil.simuButtons.stopButton);
-        StandIn.Run(lCam.animationDuration + 0.1f);
+        Assert.True(StandIn.RunUntil(() => lCam.Mode == CamMode.Basic, 5));
         Assert.False(lSimu.isPlaying);
         Assert.True(Vector3.Distance(lCamPosition, lCam.GetPos()) < 0.01f);
         TestProgram.NavigateTo("/");

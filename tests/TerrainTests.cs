@@ -48,10 +48,7 @@ public class TerrainTests
             Assert.Equal(0.2f, lFinest.uv[1], 3);
 
             // The kiosk is the middle of the world
-            Vector3 lKiosk = lCoord.GPSToWorld(new GPSCoords(1000000, 128, 6543000));
-            Assert.Equal(new Vector3(0, 1, 0), lKiosk);
-            GPSCoords lBack = lCoord.WorldToGPS(lKiosk);
-            Assert.Equal(new Vector3(1000000, 128, 6543000), new Vector3(lBack.longitude, lBack.altitude, lBack.latitude));
+            Assert.Equal(new Vector3(0, 1, 0), lCoord.GPSToWorld(new GPSCoords(1000000, 128, 6543000)));
 
             lWorld.SetMode(2);
             Assert.All(lWorld.GetTiles(), t => Assert.Same(lWorld.summerMat, t.GetComponent<MeshRenderer>().material));

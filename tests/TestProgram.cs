@@ -25,6 +25,7 @@ public static class TestProgram
     public static int SmtpPort { get; private set; }
     public static string Today { get { return DateTime.Now.ToString("yyyyMMdd"); } }
     public static string StartLog { get; private set; }
+    public const string cLoaded = "[Chargement] Fin du chargement";
 
     private static HttpListener sServer;
 
@@ -32,7 +33,7 @@ public static class TestProgram
     {
         if (Root != null)
         {
-            Assert.True(LoadingManager.IsClosed, "the program did not start");
+            Assert.True(StartLog.Contains(cLoaded), "the program did not start");
             return;
         }
 
@@ -71,22 +72,9 @@ public static class TestProgram
         Environment.CurrentDirectory = Root;
         StandIn.SetDataPath(Path.Combine(Root, "Assets"));
         Debug.Log("Test run in " + Root);
-        TextWriter lConsole = Console.Out;
-        StringWriter lLog = new StringWriter();
-        Console.SetOut(lLog);
-        try
-        {
-            Program.RegisterScenes();
-            SceneManager.LoadScene("SelectTemplate");
-            StandIn.RunUntil(() => LoadingManager.IsClosed, 300);
-        }
-        finally
-        {
-            Console.SetOut(lConsole);
-            StartLog = lLog.ToString();
-            Console.Write(StartLog);
-        }
-        Assert.True(LoadingManager.IsClosed, "the loading did not close");
+        Program.RegisterScenes();
+        StartLog = RunUntilLoaded(() => SceneManager.LoadScene("SelectTemplate"), 300);
+        Assert.True(StartLog.Contains(cLoaded), "the loading did not close");
 
         // The idle screen shows at the start, until a first tap closes it
         Module<DynamicScreenModule>().Deactivate();
@@ -99,6 +87,27 @@ public static class TestProgram
     public static string Served(string pText)
     {
         return pText.Replace("{server}", ServerUrl).Replace("{smtp_port}", SmtpPort.ToString());
+    }
+
+    /// <summary>
+    /// Runs pStart, then the frames until the program logs the end of its loading; returns what it logged meanwhile.
+    /// </summary>
+    public static string RunUntilLoaded(Action pStart, float pMaxSeconds)
+    {
+        TextWriter lConsole = Console.Out;
+        StringWriter lLog = new StringWriter();
+        Console.SetOut(lLog);
+        try
+        {
+            pStart();
+            StandIn.RunUntil(() => lLog.ToString().Contains(cLoaded), pMaxSeconds);
+        }
+        finally
+        {
+            Console.SetOut(lConsole);
+            Console.Write(lLog.ToString());
+        }
+        return lLog.ToString();
     }
 
     public static T Module<T>()

@@ -12,7 +12,7 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
-        public event EventHandler prepareCompleted, loopPointReached;
+        public event EventHandler prepareCompleted;
         public event ErrorEventHandler errorReceived;
 
         string mUrl;
@@ -32,11 +32,7 @@ namespace UnityEngine.Video
         void OnDisable() { isPlaying = mPlay = false; }
         void Update()
         {
-            if (isPlaying && (mTime += Time.deltaTime) >= 5)
-            {
-                isPlaying = false;
-                loopPointReached?.Invoke(this);
-            }
+            if (isPlaying && (mTime += Time.deltaTime) >= 5) isPlaying = false;
             if (!mPrepare) return;
             mPrepare = false;
             if (!mPrepared)

@@ -1,43 +1,33 @@
 using UnityEngine;
 
 /// <summary>
-/// State of the loading screen shown while the application starts.
+/// The loading screen shown while the application starts: its messages go to the log, its progress bars are not drawn.
 /// </summary>
 public static class LoadingManager
 {
     public static bool isDownloading = false;
 
-    public static string Info { get; private set; }
-    public static float MainCompletion { get; private set; }
-    public static float SecondCompletion { get; private set; }
-    public static bool SecondCompletionShown { get; private set; }
-    public static bool IsClosed { get; private set; }
+    private static string mInfo;
 
     public static void SetInfo(string pInfo)
     {
-        if (Info != pInfo)
+        if (mInfo != pInfo)
         {
             Debug.Log("[Chargement] " + pInfo);
         }
-        Info = pInfo;
-        IsClosed = false;
+        mInfo = pInfo;
     }
 
     public static void SetMainCompletion(float pValue)
     {
-        MainCompletion = pValue;
     }
 
     public static void SetSecondCompletion(float pValue, bool pShown)
     {
-        SecondCompletion = pValue;
-        SecondCompletionShown = pShown;
     }
 
     public static void Close()
     {
-        MainCompletion = 1f;
-        IsClosed = true;
         Debug.Log("[Chargement] Fin du chargement");
     }
 }

@@ -6,19 +6,13 @@ using UnityEngine;
 /// </summary>
 public interface IWorldManager
 {
-    QuadTree Qt { get; set; }
-    float noAltitudeValue { get; }
+    QuadTree Qt { get; }
 
     void Setup(Style pStyle);
     bool IsReady();
     void Activate();
-    void Deactivate();
     void SetMode(int pMode);
-    void ForceUpdateTile();
 
-    float GetAltitudeFromGround(Vector3 pos);
-    float[] GetAltitudeFromGround(Vector3[] pos);
-    float GetTerrainAltitudeUnder(Vector3 pos);
     float[] GetTerrainAltitudeUnder(Vector3[] pos);
     Vector3 VerticalProjectPositionsOnTerrain(Vector3 pos);
     Vector3[] VerticalProjectPositionsOnTerrain(Vector3[] pos);
@@ -32,22 +26,17 @@ public interface IWorldManager
 
     void SetNoDataTile(Texture2D nodata = null);
     void SetTree();
-    bool HasForest();
-    void SetLimits(TerrainBoundaries? tBounds);
 }
 
 /// <summary>
-/// Terrain coordinates (Lambert 93 metres) to world positions and back.
+/// Terrain coordinates (Lambert 93 metres) to world positions.
 /// </summary>
 public interface ICoordinatesSystem
 {
     float Scale { get; }
-    Vector2 Offset { get; set; }
 
     Vector3 GPSToWorld(GPSCoords pGPSCoord);
     Vector3[] GPSToWorld(GPSCoords[] pGPSCoord);
-    GPSCoords WorldToGPS(Vector3 worldPosition);
-    GPSCoords[] WorldToGPS(Vector3[] worldPositions);
 }
 
 /// <summary>

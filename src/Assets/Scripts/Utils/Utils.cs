@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Reflection;
-using SimpleJSON;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -37,14 +35,6 @@ public static class Utils
             lResult[i] = lValue;
         }
         return lResult;
-    }
-
-    /// <summary>
-    /// A value of the current config.json for which ConfigurationManager has no getter of its own.
-    /// </summary>
-    public static JSONNode GetConfigValue(string pKey)
-    {
-        return (JSONNode)typeof(ConfigurationManager).GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { pKey });
     }
 
     public static Sprite StringToQRCode(string pText, Color pLight, Color pDark, int pSize)

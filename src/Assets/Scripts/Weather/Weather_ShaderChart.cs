@@ -100,13 +100,6 @@ namespace Evlarel
         public void CreateTexture(Sprite pMarker, Color pMarkerColor)
         {
             List<Vector2>[] lCurves = { m_Positions, m_PositionsMax, m_PositionsMin };
-            if (m_UseCurveReduction)
-            {
-                for (int c = 0; c < lCurves.Length; c++)
-                {
-                    lCurves[c] = Reduce(lCurves[c]);
-                }
-            }
 
             int lWidth = 0;
             foreach (List<Vector2> lCurve in lCurves)
@@ -142,21 +135,6 @@ namespace Evlarel
             {
                 m_Material.SetTexture("_MarkerTex", pMarker.texture);
             }
-        }
-
-        private static List<Vector2> Reduce(List<Vector2> pPoints)
-        {
-            List<Vector2> lResult = new List<Vector2>(pPoints);
-            for (int i = lResult.Count - 2; i > 0; i--)
-            {
-                Vector2 lA = lResult[i] - lResult[i - 1];
-                Vector2 lB = lResult[i + 1] - lResult[i];
-                if (Mathf.Abs(lA.x * lB.y - lA.y * lB.x) < 1e-5f)
-                {
-                    lResult.RemoveAt(i);
-                }
-            }
-            return lResult;
         }
     }
 }

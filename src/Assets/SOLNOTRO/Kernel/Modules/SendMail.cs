@@ -12,8 +12,8 @@ public static class SendMail
 {
     public static void Send(string pTo, string pSubject, string pBody, Action<bool> pOnResult)
     {
-        string lHost = Utils.GetConfigValue("smtp_server");
-        int lPort = Utils.GetConfigValue("smtp_port").AsInt;
+        string lHost = ConfigurationManager.GetSmtpServer();
+        int lPort = ConfigurationManager.GetSmtpPort();
         bool lError = false;
 
         Thread lThread = new Thread(() =>

@@ -12,7 +12,6 @@ public class ProfilElevationScript : MonoBehaviour
     public Button SpeedButton;
     public SimuButtons simuButtons;
     public RawImage profileImage;               ///< Reçoit le dessin du profil
-    public Text titleText;
     public Color profileColor = new Color(0.3f, 0.5f, 0.3f, 0.8f);
 
     private List<float> mAltitudes = new List<float>();    ///< Altitude (m) à chaque point de la trace
@@ -75,7 +74,6 @@ public class ProfilElevationScript : MonoBehaviour
 
     public void UpdateLanguage()
     {
-        titleText.text = LanguageManager.GetValue("Simulation_Title");
         SetText(simuButtons.playButton, "Simulation_Play");
         SetText(simuButtons.pauseButton, "Simulation_Pause");
         SetText(simuButtons.stopButton, "Simulation_Stop");

@@ -10,16 +10,10 @@ public abstract class InfosEnum
     public enum MenuType { Main, MenuItem, Module, Template, Other }
 
     public string Value { get; private set; }
-    public InfosType Type { get; private set; }
-    public string Description { get; private set; }
-    public InfosEnum Parent { get; private set; }
 
     protected InfosEnum(string name, InfosType type, string description, InfosEnum parent = null)
     {
         Value = name;
-        Type = type;
-        Description = description;
-        Parent = parent;
     }
 
     public abstract EnumerationType GetEnumType();
@@ -27,9 +21,4 @@ public abstract class InfosEnum
     public abstract string GetRefClassName();
 
     public abstract MenuType GetMenuType();
-
-    public override string ToString()
-    {
-        return Value;
-    }
 }

@@ -16,11 +16,8 @@ public class Style
 
     private JSONNode mValues;
 
-    public string Name { get; private set; }
-
-    private Style(string pName, JSONNode pValues)
+    private Style(JSONNode pValues)
     {
-        Name = pName;
         mValues = pValues;
     }
 
@@ -58,7 +55,7 @@ public class Style
         JSONNode lRoot = JSON.Parse(File.ReadAllText(pPath));
         foreach (string lName in lRoot.Keys)
         {
-            mAllStyles[lName] = new Style(lName, lRoot[lName]);
+            mAllStyles[lName] = new Style(lRoot[lName]);
         }
     }
 
@@ -85,7 +82,7 @@ public class Style
         {
             return GetStyle(pNode.Value);
         }
-        return new Style(pDataNode.Url + "#" + pPrefix, pNode);
+        return new Style(pNode);
     }
 
     public static List<Style> GetAllStyles()
@@ -140,19 +137,13 @@ public class Style
     }
 
     /// <summary>
-    /// "#RRGGBB" or "#RRGGBBAA", or the name of a style holding this key. White when absent.
+    /// "#RRGGBB" or "#RRGGBBAA". White when absent.
     /// </summary>
     public Color GetColor(InfosEnum pKey)
     {
         string lValue = GetString(pKey);
-        if (!lValue.StartsWith("#"))
-        {
-            Style lRef = GetStyle(lValue);
-            return lRef != null && lRef != this ? lRef.GetColor(pKey) : Color.white;
-        }
-
         uint lRgba;
-        if (!uint.TryParse(lValue.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out lRgba))
+        if (!lValue.StartsWith("#") || !uint.TryParse(lValue.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out lRgba))
         {
             return Color.white;
         }

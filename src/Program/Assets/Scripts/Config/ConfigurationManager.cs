@@ -365,6 +365,21 @@ public class ConfigurationManager
         return GetValue("office_mail");
     }
 
+    public static string GetWeatherUrl()
+    {
+        return GetValue("weather_url");
+    }
+
+    public static string GetSmtpServer()
+    {
+        return GetValue("smtp_server");
+    }
+
+    public static int GetSmtpPort()
+    {
+        return GetValue("smtp_port").AsInt;
+    }
+
     public static string[] GetDptLandmarks()
     {
         JSONNode config = GetValue("dpt_landmarks");

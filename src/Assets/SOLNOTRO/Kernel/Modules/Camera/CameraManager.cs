@@ -17,9 +17,9 @@ public class CameraManager : MonoBehaviour
     public Vector3 follow_LookPosition;         ///< Point regardé en mode FollowTarget (centre de rotation sans cible)
     public float smoothFactor = 0.5f;           ///< Vitesse de rattrapage du suivi (par seconde)
     public bool alignmentCompleted = true;      ///< Faux pendant un déplacement animé
-    public float rotateAroundSpeed = 10f;       ///< Degrés par seconde en mode RotateAround
-    public float animationDuration = 2f;        ///< Durée des déplacements animés (s)
 
+    private const float cRotateAroundSpeed = 10f;   ///< Degrés par seconde en mode RotateAround
+    private const float cAnimationDuration = 2f;    ///< Durée des déplacements animés (s)
     private Camera mCamera;
     private Transform mTarget;
     private int mFollowSpeed = 1;
@@ -93,11 +93,11 @@ public class CameraManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Va en pPos / pRot (aussitôt si pInstant, sinon en animationDuration secondes), puis passe en mode pModeAfter.
+    /// Va en pPos / pRot (aussitôt si pInstant, sinon en cAnimationDuration secondes), puis passe en mode pModeAfter.
     /// </summary>
     public void GoTo(Vector3 pPos, Quaternion pRot, bool pInstant, CamMode pModeAfter)
     {
-        StartAnimation(pPos, pRot, pInstant ? 0f : animationDuration, pModeAfter);
+        StartAnimation(pPos, pRot, pInstant ? 0f : cAnimationDuration, pModeAfter);
     }
 
     /// <summary>
@@ -107,7 +107,7 @@ public class CameraManager : MonoBehaviour
     {
         alignmentCompleted = false;
         mTarget = pTarget;
-        StartAnimation(follow_Position, Quaternion.LookRotation(pTarget.position - follow_Position), animationDuration, Mode);
+        StartAnimation(follow_Position, Quaternion.LookRotation(pTarget.position - follow_Position), cAnimationDuration, Mode);
     }
 
     public void AnimateRotAround(float pAngle, float pDuration)
@@ -178,7 +178,7 @@ public class CameraManager : MonoBehaviour
 
             case CamMode.RotateAround:
                 Vector3 lCenter = mTarget != null ? mTarget.position : follow_LookPosition;
-                transform.RotateAround(lCenter, Vector3.up, rotateAroundSpeed * Time.deltaTime);
+                transform.RotateAround(lCenter, Vector3.up, cRotateAroundSpeed * Time.deltaTime);
                 transform.LookAt(lCenter);
                 break;
         }

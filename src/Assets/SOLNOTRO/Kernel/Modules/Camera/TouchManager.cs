@@ -6,8 +6,7 @@ using UnityEngine;
 /// </summary>
 public class TouchManager : MonoBehaviour
 {
-    public float maxTapMove = 20f;              ///< Déplacement maximal (px) entre appui et relâchement pour un clic
-
+    private const float cMaxTapMove = 20f;      ///< Déplacement maximal (px) entre appui et relâchement pour un clic
     private CameraManager mCamera;
     private List<Vector2> mIgnoredPositions = new List<Vector2>();
     private bool mPressed;
@@ -58,7 +57,7 @@ public class TouchManager : MonoBehaviour
         if (lUp && mPressed)
         {
             mPressed = false;
-            if (Vector2.Distance(lPosition, mPressPosition) < maxTapMove && !IsIgnored(lPosition))
+            if (Vector2.Distance(lPosition, mPressPosition) < cMaxTapMove && !IsIgnored(lPosition))
             {
                 BaseApplication.GetInstance().MenuMgr.OnTouchClick(lPosition);
             }
@@ -70,7 +69,7 @@ public class TouchManager : MonoBehaviour
     {
         foreach (Vector2 lIgnored in mIgnoredPositions)
         {
-            if (Vector2.Distance(lIgnored, pPosition) < maxTapMove)
+            if (Vector2.Distance(lIgnored, pPosition) < cMaxTapMove)
             {
                 return true;
             }

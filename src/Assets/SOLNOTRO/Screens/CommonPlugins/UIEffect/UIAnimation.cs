@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum InterpolationType { Lerp, SmoothStep }
+public enum InterpolationType { Lerp }
 
 /// <summary>
 /// Animation d'un élément d'interface, jouée en coroutine (StartCoroutine(anim.DoAnimation())).
@@ -12,12 +12,10 @@ public enum InterpolationType { Lerp, SmoothStep }
 public abstract class UIAnimation
 {
     protected float mDuration;
-    protected InterpolationType mInterpolation;
 
-    protected UIAnimation(float pDuration, InterpolationType pInterpolation)
+    protected UIAnimation(float pDuration)
     {
         mDuration = pDuration;
-        mInterpolation = pInterpolation;
     }
 
     public abstract IEnumerator DoAnimation();
@@ -31,7 +29,7 @@ public abstract class UIAnimation
         while (Time.time - lStart < mDuration)
         {
             float t = (Time.time - lStart) / mDuration;
-            pApply(mInterpolation == InterpolationType.SmoothStep ? Mathf.SmoothStep(0, 1, t) : t);
+            pApply(t);
             yield return null;
         }
         pApply(1f);
@@ -39,18 +37,15 @@ public abstract class UIAnimation
 }
 
 /// <summary>
-/// Groupe d'animations jouées l'une après l'autre ou ensemble, après un délai.
+/// Groupe d'animations jouées ensemble.
 /// </summary>
 public class UIAnim_Group : UIAnimation
 {
-    private bool mSequential;
-    private float mDelay;
     private List<UIAnimation> mAnimations = new List<UIAnimation>();
 
-    public UIAnim_Group(bool pSequential, float pDelay) : base(0, InterpolationType.Lerp)
+    // Ses appelants jouent leurs animations ensemble, sans délai (false, 0)
+    public UIAnim_Group(bool pSequential, float pDelay) : base(0)
     {
-        mSequential = pSequential;
-        mDelay = pDelay;
     }
 
     public void AddAnimation(UIAnimation pAnimation)
@@ -60,34 +55,16 @@ public class UIAnim_Group : UIAnimation
 
     public override IEnumerator DoAnimation()
     {
-        if (mDelay > 0)
+        // Chaque animation avance d'un pas par frame
+        List<IEnumerator> lRuns = mAnimations.ConvertAll(a => a.DoAnimation());
+        while (true)
         {
-            yield return new WaitForSeconds(mDelay);
-        }
-        if (mSequential)
-        {
-            foreach (UIAnimation lAnimation in mAnimations)
+            lRuns.RemoveAll(r => !r.MoveNext());
+            if (lRuns.Count == 0)
             {
-                IEnumerator lRun = lAnimation.DoAnimation();
-                while (lRun.MoveNext())
-                {
-                    yield return lRun.Current;
-                }
+                yield break;
             }
-        }
-        else
-        {
-            // Chaque animation avance d'un pas par frame
-            List<IEnumerator> lRuns = mAnimations.ConvertAll(a => a.DoAnimation());
-            while (true)
-            {
-                lRuns.RemoveAll(r => !r.MoveNext());
-                if (lRuns.Count == 0)
-                {
-                    yield break;
-                }
-                yield return null;
-            }
+            yield return null;
         }
     }
 }
@@ -97,7 +74,7 @@ public class UIAnim_ChangeColor : UIAnimation
     private Graphic mTarget;
     private Color mColor;
 
-    public UIAnim_ChangeColor(RectTransform pTarget, float pDuration, Color pColor, InterpolationType pInterpolation = InterpolationType.Lerp) : base(pDuration, pInterpolation)
+    public UIAnim_ChangeColor(RectTransform pTarget, float pDuration, Color pColor) : base(pDuration)
     {
         mTarget = pTarget.GetComponent<Graphic>();
         mColor = pColor;
@@ -115,7 +92,7 @@ public class UIAnim_ChangeSize : UIAnimation
     private RectTransform mTarget;
     private Vector2 mSize;
 
-    public UIAnim_ChangeSize(float pDuration, RectTransform pTarget, Vector2 pSize, InterpolationType pInterpolation = InterpolationType.Lerp) : base(pDuration, pInterpolation)
+    public UIAnim_ChangeSize(float pDuration, RectTransform pTarget, Vector2 pSize, InterpolationType pInterpolation = InterpolationType.Lerp) : base(pDuration)
     {
         mTarget = pTarget;
         mSize = pSize;
@@ -133,7 +110,7 @@ public class UIAnim_Rotation : UIAnimation
     private RectTransform mTarget;
     private Quaternion mRotation;
 
-    public UIAnim_Rotation(float pDuration, RectTransform pTarget, Vector3 pEulerAngles, InterpolationType pInterpolation = InterpolationType.Lerp) : base(pDuration, pInterpolation)
+    public UIAnim_Rotation(float pDuration, RectTransform pTarget, Vector3 pEulerAngles, InterpolationType pInterpolation = InterpolationType.Lerp) : base(pDuration)
     {
         mTarget = pTarget;
         mRotation = Quaternion.Euler(pEulerAngles);

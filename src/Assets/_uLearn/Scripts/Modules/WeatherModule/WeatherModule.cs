@@ -19,7 +19,7 @@ public class WeatherModule : MonoBehaviour, IModule
     public IEnumerator Setup(Style pStyle, List<DataNode> pNode = null)
     {
         // Adresse des prévisions 5 jours / 3 heures : {0} latitude, {1} longitude, {2} langue
-        mUrl = Utils.GetConfigValue("weather_url");
+        mUrl = ConfigurationManager.GetWeatherUrl();
 
         // La vue météo du template, sinon la vue par défaut
         IWeatherMenu lMenu = (IWeatherMenu)Utils.CreateObjectWithInterface(ConfigurationManager.GetTemplate() + "_Weather", typeof(IWeatherMenu), out mView);
@@ -55,15 +55,7 @@ public class WeatherModule : MonoBehaviour, IModule
             Debug.LogError("Erreur lors du téléchargement de la météo " + lUrl + " : " + lRequest.error);
             yield break;
         }
-        try
-        {
-            WeatherInfos.Instance.UpdateWeather(JSON.Parse(lRequest.downloadHandler.text));
-        }
-        catch (Exception e)
-        {
-            Debug.LogError("Météo illisible " + lUrl + " : " + e.Message);
-            yield break;
-        }
+        WeatherInfos.Instance.UpdateWeather(JSON.Parse(lRequest.downloadHandler.text));
         WeatherUpdated?.Invoke(this, EventArgs.Empty);
     }
 
