@@ -32,7 +32,10 @@ public class DownloadTests
             { ""id"": ""dl-fiches"", ""name"": ""Téléchargements"", ""fiches"": [
                 { ""id"": ""dl-rando"", ""name"": ""Boucle du lac"", ""behaviour"": { ""main"": { ""template"": ""FicheRando"", ""style"": ""FicheRando"" } },
                   ""content"": { ""id"": ""4021"", ""images"": [""{server}big.png"", ""{server}missing.png""],
-                    ""medias"": [{ ""url"": ""{server}guide.pdf"" }], ""pdf"": ""{server}guide.pdf"", ""gpx"": ""{server}trace.gpx"" } } ] } ] }"));
+                    ""medias"": [{ ""url"": ""{server}guide.pdf"" }], ""pdf"": ""{server}guide.pdf"", ""gpx"": ""{server}trace.gpx"" } },
+                { ""id"": ""dl-photo"", ""name"": ""Le lac en photo"", ""content"": { ""images"": [""{server}big.png""], ""video"": ""{server}film.mp4"" } },
+                { ""id"": ""dl-film"", ""name"": ""Le lac en film"", ""content"": { ""video"": ""{server}film.mp4"" } } ] } ] }"));
+        File.WriteAllBytes(Path.Combine(TestProgram.Www, "film.mp4"), new byte[64]);
         using (Bitmap lBig = new Bitmap(3000, 100))
         {
             lBig.Save(Path.Combine(TestProgram.Www, "big.png"), ImageFormat.Png);
@@ -72,6 +75,11 @@ public class DownloadTests
         Assert.True(File.Exists(Path.Combine(lMedia, "guide_02.jpg")));
         Assert.False(File.Exists(Path.Combine(lMedia, "missing.png")));
         Assert.Null(MediaManager.GetInstance().GetTexture("missing"));
+
+        // The image and the video, each named by two nodes, are requested once and kept
+        Assert.Single(TestProgram.Requested, "/big.png");
+        Assert.Single(TestProgram.Requested, "/film.mp4");
+        Assert.Equal(Path.Combine(lMedia, "film.mp4"), MediaManager.GetInstance().GetVideo("film"));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -14,7 +15,7 @@ using Xunit;
 /// <summary>
 /// Starts the program once for the whole test run, as the Player does, on data written into a temporary folder:
 /// the shipped StreamingAssets, a small terrain, the config below, and every tests/TestData/json-fr/*.json file.
-/// A local HTTP server serves the folder "www" of the run ("{server}" in test data); "{smtp_port}" is a free port for a mail server.
+/// A local HTTP server serves the folder "www" of the run ("{server}" in test data) and notes the paths asked (Requested); "{smtp_port}" is a free port for a mail server.
 /// </summary>
 public static class TestProgram
 {
@@ -25,6 +26,7 @@ public static class TestProgram
     public static int SmtpPort { get; private set; }
     public static string Today { get { return DateTime.Now.ToString("yyyyMMdd"); } }
     public static string StartLog { get; private set; }
+    public static readonly ConcurrentQueue<string> Requested = new ConcurrentQueue<string>();
 
     private static HttpListener sServer;
 
@@ -169,6 +171,7 @@ public static class TestProgram
             while (sServer.IsListening)
             {
                 HttpListenerContext lContext = sServer.GetContext();
+                Requested.Enqueue(lContext.Request.Url.AbsolutePath);
                 string lPath = Path.Combine(Www, Uri.UnescapeDataString(lContext.Request.Url.AbsolutePath.TrimStart('/')));
                 if (File.Exists(lPath))
                 {

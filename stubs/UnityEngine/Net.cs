@@ -26,7 +26,7 @@ namespace UnityEngine.Networking
         }
     }
 
-    // Writes the body to its file; Unity throws ArgumentException for a path it cannot create.
+    // Creates its file when constructed, as Unity does, and writes the body to it; Unity throws ArgumentException for a path it cannot create.
     public sealed class DownloadHandlerFile : DownloadHandler
     {
         readonly string mPath;
@@ -34,6 +34,7 @@ namespace UnityEngine.Networking
         {
             if (path.IndexOfAny("<>\"|?*".ToCharArray()) >= 0 || path.LastIndexOf(':') > 1) throw new ArgumentException("Cannot create file " + path);
             mPath = path;
+            File.Create(mPath).Dispose();
         }
         internal override void Receive(Stream s) { using (FileStream f = File.Create(mPath)) s.CopyTo(f); }
     }
