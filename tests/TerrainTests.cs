@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// The terrain (WorldModule) as BaseApplication sets it up on the run's terrain (tests/TestTerrain.cs):
-/// tiles streamed around the viewer, their heightmaps, the coordinates, the seasons, the limits.
+/// tiles streamed around the viewer, their heightmaps, the coordinates, the seasons, the limits, the trees.
 /// </summary>
 public class TerrainTests
 {
@@ -95,6 +95,16 @@ public class TerrainTests
         // The boundaries file: 980000..1020000 x 6523000..6563000 around the kiosk at (1000000, 6543000)
         Assert.Equal(new Vector2(-1000000, -6543000), lWorld.Offset);
         Assert.Equal(new Vector4(-156.25f, 156.25f, -156.25f, 156.25f), lWorld.summerMat.GetVector("_Limits"));
+    }
+
+    [Fact]
+    public void World_OnAForestTerrain_TakesTheStyleTreesForBothSeasons()
+    {
+        TestProgram.Start();
+        WorldModule lWorld = (WorldModule)BaseApplication.GetInstance().WorldMng;
+        Style lStyle = Style.GetStyle("WorldModule");
+        Assert.Same(Resources.Load<Texture2D>(lStyle.GetString(WorldModuleStyle.tree_summer)), lWorld.summerMat.GetTexture("_Tree"));
+        Assert.Same(Resources.Load<Texture2D>(lStyle.GetString(WorldModuleStyle.tree_winter)), lWorld.winterMat.GetTexture("_Tree"));
     }
 
     private static string[] ShownTiles(WorldModule pWorld)

@@ -6,6 +6,7 @@ using System.IO;
 /// The terrain of the test run: the whole pyramid "0" (level 1, 50 m everywhere) and its four children
 /// "00".."03" (level 2), whose heightmap gives row * 10 + col metres at (row, col) of its 65 x 65 grid;
 /// and, under the map tests' hike, a plateau of finest tiles (level 12) at PlateauAltitude metres.
+/// Heightmaps are in the 67 x 67 format (the grid inside a border, altitudes + 1000 times 6), with a forest mask.
 /// The pyramid's top left corner is Lambert 93 (680000, 6863000), so the kiosk (1000000, 6543000) is at world (0, 0).
 /// </summary>
 public static class TestTerrain
@@ -17,6 +18,8 @@ public static class TestTerrain
     {
         Directory.CreateDirectory(pDir);
         byte[] lRgb = File.ReadAllBytes(Path.Combine(pDir, "..", "terrain", "nodata.dds"));
+        File.WriteAllBytes(Path.Combine(pDir, "nodata.raw"), new byte[67 * 67 * 2]);
+        File.Copy(Path.Combine(pDir, "..", "noData.png"), Path.Combine(pDir, "forest.png"));
         using (BinaryWriter lSummary = new BinaryWriter(File.Create(Path.Combine(pDir, "minmax.bin"))))
         {
             foreach (string lTile in Tiles)
@@ -46,13 +49,14 @@ public static class TestTerrain
 
     private static void WriteTile(string pDir, BinaryWriter pSummary, byte[] pRgb, string pTile, Func<int, int> pMetres)
     {
-        ushort[] lHeights = new ushort[65 * 65];
+        ushort[] lHeights = new ushort[67 * 67];
         uint lMin = uint.MaxValue, lMax = 0;
         for (int i = 0; i < lHeights.Length; i++)
         {
-            lHeights[i] = (ushort)(1000 + pMetres(i));
-            lMin = Math.Min(lMin, lHeights[i]);
-            lMax = Math.Max(lMax, lHeights[i]);
+            uint lAltitude = (uint)(1000 + pMetres(Math.Min(Math.Max(i / 67 - 1, 0), 64) * 65 + Math.Min(Math.Max(i % 67 - 1, 0), 64)));
+            lHeights[i] = (ushort)(lAltitude * 6);
+            lMin = Math.Min(lMin, lAltitude);
+            lMax = Math.Max(lMax, lAltitude);
         }
         byte[] lRaw = new byte[lHeights.Length * 2];
         Buffer.BlockCopy(lHeights, 0, lRaw, 0, lRaw.Length);

@@ -2,6 +2,7 @@
 // compute buffers, meshes and renderers. Nothing is drawn: they keep what is set on them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -9,24 +10,45 @@ namespace UnityEngine
 
     public sealed class Shader : Object
     {
-        // Every name is found: the stand-in has no shader files.
-        public static Shader Find(string name) { return new Shader { name = name }; }
+        // The properties that the project's terrain shaders declare: those it sets on their materials by name.
+        static readonly string[] sHeight = { "_MainTex", "_HTextures", "_NoDataTex", "_Limits" };
+        static readonly string[] sSnow = { "_SnowGradientLength", "_SnowHeightThreshold", "_SnowDarkness" };
+        static readonly string[] sForest = { "_Forest", "_TillingOffsetForest", "_Tree" };
+        static readonly Dictionary<string, string[]> sDeclared = new Dictionary<string, string[]>
+        {
+            { "Unlit/height_legacy_65x65", sHeight },
+            { "Unlit/height_snowy_65x65", sHeight },
+            { "Unlit/height_67x67", sHeight },
+            { "Unlit/height_snowy_67x67", sHeight.Concat(sSnow).ToArray() },
+            { "Unlit/height_67x67_forest", sHeight.Concat(sForest).ToArray() },
+            { "Unlit/height_snowy_67x67_forest", sHeight.Concat(sSnow).Concat(sForest).ToArray() },
+        };
+        internal string[] mProperties;
+
+        // Every name is found: the stand-in has no shader files (the others declare no property it knows).
+        public static Shader Find(string name)
+        {
+            string[] properties;
+            return new Shader { name = name, mProperties = sDeclared.TryGetValue(name, out properties) ? properties : new string[0] };
+        }
     }
 
     public class Material : Object
     {
         internal Dictionary<string, object> mValues = new Dictionary<string, object>();
-        public Material(Shader shader) { name = ""; }
-        public Material(Material source) { name = source.name; mValues = new Dictionary<string, object>(source.mValues); }
+        readonly Shader mShader;
+        public Material(Shader shader) { name = ""; mShader = shader; }
+        public Material(Material source) { name = source.name; mShader = source.mShader; mValues = new Dictionary<string, object>(source.mValues); }
         public bool enableInstancing { get; set; }
         public Color color { set { SetColor("_Color", value); } }
-        // Stand-in rule: a property exists once something set it.
-        public bool HasProperty(string name) { return mValues.ContainsKey(name); }
+        // Like Unity: whether its shader declares the property.
+        public bool HasProperty(string name) { return mShader.mProperties.Contains(name); }
         public void SetFloat(string name, float value) { mValues[name] = value; }
         public void SetVector(string name, Vector4 value) { mValues[name] = value; }
         public Vector4 GetVector(string name) { object v; return mValues.TryGetValue(name, out v) ? (Vector4)v : Vector4.zero; }
         public void SetColor(string name, Color value) { mValues[name] = value; }
         public void SetTexture(string name, Texture value) { mValues[name] = value; }
+        public Texture GetTexture(string name) { object v; return mValues.TryGetValue(name, out v) ? (Texture)v : null; }
         public void SetBuffer(string name, ComputeBuffer value) { mValues[name] = value; }
     }
 
