@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -14,7 +15,7 @@ using Xunit;
 /// <summary>
 /// Starts the program once for the whole test run, as the Player does, on data written into a temporary folder:
 /// the shipped StreamingAssets, a small terrain, the config below, and every tests/TestData/json-fr/*.json file.
-/// A local HTTP server serves the folder "www" of the run ("{server}" in test data); "{smtp_port}" is a free port for a mail server.
+/// A local HTTP server serves the folder "www" of the run ("{server}" in test data) and notes the paths asked (Requested); "{smtp_port}" is a free port for a mail server.
 /// </summary>
 public static class TestProgram
 {
@@ -26,6 +27,7 @@ public static class TestProgram
     public static string Today { get { return DateTime.Now.ToString("yyyyMMdd"); } }
     public static string StartLog { get; private set; }
     public const string cLoaded = "[Chargement] Fin du chargement";
+    public static readonly ConcurrentQueue<string> Requested = new ConcurrentQueue<string>();
 
     private static HttpListener sServer;
 
@@ -63,7 +65,8 @@ public static class TestProgram
         File.WriteAllText(Path.Combine(StreamingAssets, "config", "terrainData.txt"), string.Join("\n",
             "mnt_data_path=Assets/StreamingAssets/terrain-test/mnt",
             "rgb_data_path=Assets/StreamingAssets/terrain-test/rgb",
-            "mnt_nodata_file_path=Assets/StreamingAssets/terrain/nodata.raw",
+            "mnt_nodata_file_path=Assets/StreamingAssets/terrain-test/nodata.raw",
+            "forestFilePath=Assets/StreamingAssets/terrain-test/forest.png",
             "rgb_nodata_file_path=Assets/StreamingAssets/terrain/nodata.dds",
             "minmax_file_path=Assets/StreamingAssets/terrain-test/minmax.bin",
             "boundaries_file_path=Assets/StreamingAssets/terrain-test/boundaries.txt",
@@ -178,6 +181,7 @@ public static class TestProgram
             while (sServer.IsListening)
             {
                 HttpListenerContext lContext = sServer.GetContext();
+                Requested.Enqueue(lContext.Request.Url.AbsolutePath);
                 string lPath = Path.Combine(Www, Uri.UnescapeDataString(lContext.Request.Url.AbsolutePath.TrimStart('/')));
                 if (File.Exists(lPath))
                 {
