@@ -32,7 +32,9 @@ public class DownloadTests
             { ""id"": ""dl-fiches"", ""name"": ""Téléchargements"", ""fiches"": [
                 { ""id"": ""dl-rando"", ""name"": ""Boucle du lac"", ""behaviour"": { ""main"": { ""template"": ""FicheRando"", ""style"": ""FicheRando"" } },
                   ""content"": { ""id"": ""4021"", ""images"": [""{server}big.png"", ""{server}missing.png""],
-                    ""medias"": [{ ""url"": ""{server}guide.pdf"" }], ""pdf"": ""{server}guide.pdf"", ""gpx"": ""{server}trace.gpx"" } } ] } ] }"));
+                    ""medias"": [{ ""url"": ""{server}guide.pdf"" }], ""pdf"": ""{server}guide.pdf"", ""gpx"": ""{server}trace.gpx"" } },
+                { ""id"": ""dl-gpx"", ""name"": ""Tour du col"", ""behaviour"": { ""main"": { ""template"": ""FicheRando"", ""style"": ""FicheRando"" } },
+                  ""content"": { ""id"": ""4022"", ""pdf"": """", ""gpx"": ""{server}col.gpx"" } } ] } ] }"));
         using (Bitmap lBig = new Bitmap(3000, 100))
         {
             lBig.Save(Path.Combine(TestProgram.Www, "big.png"), ImageFormat.Png);
@@ -54,6 +56,31 @@ public class DownloadTests
         Assert.False(File.Exists(Path.Combine(lDir, "data_0.json")));
         Assert.Equal("Boucle du lac", DataManager.GetInstance().GetNode(cCardUrl).Name);
         Assert.Null(DataManager.GetInstance().GetNode("dl-old"));
+    }
+
+    [Fact]
+    public void DataDownloader_AFailingFrenchUrl_LeavesTheEnglishDataWrittenAndLoaded()
+    {
+        TestProgram.Start();
+        File.WriteAllText(Path.Combine(TestProgram.Www, "data-en.json"), @"{ ""menu"": [{ ""id"": ""dl-en"", ""name"": ""Downloads"" }] }");
+        JSONNode lConfig = JSON.Parse(File.ReadAllText(Path.Combine(TestProgram.StreamingAssets, "config", "config.json")));
+        lConfig["languages"] = JSON.Parse(@"[""fr"", ""en""]");
+        lConfig["data_urls_fr"] = JSON.Parse(@"[""" + TestProgram.ServerUrl + @"missing.json""]");
+        lConfig["data_urls_en"] = JSON.Parse(@"[""" + TestProgram.ServerUrl + @"data-en.json""]");
+        string lPath = Path.Combine(TestProgram.Root, "config-en.json");
+        File.WriteAllText(lPath, lConfig.ToString());
+        try
+        {
+            BaseApplication.GetInstance().SwitchApplication(lPath, "");
+            Assert.True(StandIn.RunUntil(() => LoadingManager.IsClosed, 120));
+            Assert.True(File.Exists(Path.Combine(TestProgram.StreamingAssets, "json-en", TestProgram.Today + "_data_0.json")));
+            Assert.Equal("Downloads", DataManager.GetInstance().GetNode("dl-en", "en")?.Name);
+        }
+        finally
+        {
+            BaseApplication.GetInstance().SwitchApplication("", "");
+            Assert.True(StandIn.RunUntil(() => LoadingManager.IsClosed, 120));
+        }
     }
 
     [Fact]
@@ -97,17 +124,25 @@ public class DownloadTests
             Assert.True(StandIn.RunUntil(() => lModule.final_Window.gameObject.activeSelf, 60));
             Assert.True(lModule.Success.gameObject.activeSelf && !lModule.Fail.gameObject.activeSelf);
             Assert.EndsWith(";" + cCardUrl + ";mail;Boucle du lac", File.ReadAllLines(StatsFile).Last());
-            Assert.True(SpinWait.SpinUntil(() => { lock (lReceived) return lReceived.ToString().Contains("END MESSAGE"); }, 10000), "no mail received");
-            string lMail = lReceived.ToString();
-            Assert.Contains("To: office@example.org", lMail);
-            Assert.Contains("Subject: Boucle du lac", lMail);
-            string lBody = lMail.Substring(lMail.IndexOf("\n\n") + 2, lMail.IndexOf("------------ END") - lMail.IndexOf("\n\n") - 2);
-            Assert.Equal(TestProgram.ServerUrl + "guide.pdf\n" + TestProgram.ServerUrl + "trace.gpx", Encoding.UTF8.GetString(Convert.FromBase64String(lBody)));
+            Assert.Equal(TestProgram.ServerUrl + "guide.pdf\n" + TestProgram.ServerUrl + "trace.gpx", MailBody(lReceived));
+            Assert.Contains("To: office@example.org", lReceived.ToString());
+            Assert.Contains("Subject: Boucle du lac", lReceived.ToString());
+
+            // A card with "pdf": "" seen next: its mail carries only the gpx link, its panel only the GPX code
+            lock (lReceived) lReceived.Clear();
+            TestProgram.NavigateTo("/dl-fiches/dl-gpx");
+            Tap(lModule.finishButton);
+            Tap(lModule.firstValidation);
+            Tap(lModule.validateButton);
+            Assert.Equal(TestProgram.ServerUrl + "col.gpx", MailBody(lReceived).Trim());
+            Assert.True(StandIn.RunUntil(() => lModule.final_Window.gameObject.activeSelf, 60));
+            Tap(lModule.finishButton);
+            Assert.False(lModule.PDF.gameObject.activeInHierarchy);
+            Assert.True(lModule.GPX.gameObject.activeInHierarchy);
 
             // The server gone, the connection is refused
             lServer.Kill();
             lServer.WaitForExit();
-            Tap(lModule.finishButton);
             Tap(lModule.firstValidation);
             Tap(lModule.validateButton);
             Assert.True(StandIn.RunUntil(() => lModule.final_Window.gameObject.activeSelf, 60));
@@ -189,6 +224,17 @@ public class DownloadTests
             }
         }, 10000), "the mail server did not start");
         return lServer;
+    }
+
+    /// <summary>
+    /// The text of the mail that the server received.
+    /// </summary>
+    private static string MailBody(StringBuilder pReceived)
+    {
+        Assert.True(SpinWait.SpinUntil(() => { lock (pReceived) return pReceived.ToString().Contains("END MESSAGE"); }, 10000), "no mail received");
+        string lMail = pReceived.ToString();
+        string lBody = lMail.Substring(lMail.IndexOf("\n\n") + 2, lMail.IndexOf("------------ END") - lMail.IndexOf("\n\n") - 2);
+        return Encoding.UTF8.GetString(Convert.FromBase64String(lBody));
     }
 
     /// <summary>

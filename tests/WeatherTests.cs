@@ -28,12 +28,12 @@ public class WeatherTests
         WriteForecast("Testville");
     }
 
-    private static void WriteForecast(string pCity)
+    private static void WriteForecast(string pCity, int pWindDeg = 90)
     {
         string lList = string.Join(",", Enumerable.Range(0, 40).Select(i => string.Format(CultureInfo.InvariantCulture,
             @"{{""dt"": {0}, ""main"": {{""temp"": {1}, ""temp_min"": {2}, ""temp_max"": {3}, ""humidity"": 60}}, ""weather"": [{{""main"": ""Clouds"", ""description"": ""nuageux"", ""icon"": ""{4}""}}],
-            ""clouds"": {{""all"": 40}}, ""wind"": {{""speed"": {5}, ""deg"": 90}}, ""rain"": {{""3h"": 0.5}}, ""snow"": {{""3h"": 0}}}}",
-            new DateTimeOffset(Date(i)).ToUnixTimeSeconds(), Temp(i), Temp(i) - 2, Temp(i) + 3, sIcons[i % sIcons.Length], 1.5 + i)));
+            ""clouds"": {{""all"": 40}}, ""wind"": {{""speed"": {5}, ""deg"": {6}}}, ""rain"": {{""3h"": 0.5}}, ""snow"": {{""3h"": 0}}}}",
+            new DateTimeOffset(Date(i)).ToUnixTimeSeconds(), Temp(i), Temp(i) - 2, Temp(i) + 3, sIcons[i % sIcons.Length], 1.5 + i, pWindDeg)));
         File.WriteAllText(Path.Combine(TestProgram.Www, "forecast.json"), @"{""city"": {""name"": """ + pCity
             + @""", ""country"": ""FR"", ""sunrise"": 1700028345, ""sunset"": 1700062201}, ""list"": [" + lList + "]}");
     }
@@ -149,6 +149,41 @@ public class WeatherTests
             lModule.WeatherUpdated -= lCount;
         }
         Assert.Equal("Testville", Text("SimpleInfos/City"));
+    }
+
+    [Fact]
+    public void WeatherMenu_Right_TurnsItsArrowByTheWindDirection()
+    {
+        TestProgram.Start();
+        WeatherModule lModule = TestProgram.Module<WeatherModule>();
+        // The view of templates without their own, placed as WeatherModule places it
+        GameObject lView = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("WeatherMenu_Right"));
+        lView.transform.SetParent(BaseApplication.GetInstance().MainCanvas.transform, false);
+        Transform lArrow = lView.transform.Find("Iceberg/QuickInfos/Wind/Vertical/Rose/Direction");
+        bool lUpdated = false;
+        EventHandler lOnUpdate = (s, e) => lUpdated = true;
+        lModule.WeatherUpdated += lOnUpdate;
+        try
+        {
+            StandIn.Step();
+            Assert.Equal(90f, lArrow.localEulerAngles.z, 3);
+            WriteForecast("Testville", 200);
+            lModule.UpdateModule();
+            Assert.True(StandIn.RunUntil(() => lUpdated, 60));
+            // A tap on the quick infos opens the panel and shows the weather again
+            TestProgram.Wake();
+            Tap((RectTransform)lView.transform.Find("Iceberg"));
+            Assert.Equal(200f, lArrow.localEulerAngles.z, 3);
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(lView);
+            WriteForecast("Testville");
+            lUpdated = false;
+            lModule.UpdateModule();
+            StandIn.RunUntil(() => lUpdated, 60);
+            lModule.WeatherUpdated -= lOnUpdate;
+        }
     }
 
     [Fact]

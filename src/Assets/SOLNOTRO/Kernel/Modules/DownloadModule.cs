@@ -177,8 +177,8 @@ public class DownloadModule : MonoBehaviour, IModule
 
 	IEnumerator SendByMail_Coroutine(string url)
     {
-        bool gpxInsteadMail = (mCurrentNode.ContentNode["gpx"] != null);
-        bool pdfInsteadMail = (mCurrentNode.ContentNode["pdf"] != null);
+        bool gpxInsteadMail = (mCurrentNode.ContentNode["gpx"] != null && !string.IsNullOrEmpty(mCurrentNode.ContentNode["gpx"].Value));
+        bool pdfInsteadMail = (mCurrentNode.ContentNode["pdf"] != null && !string.IsNullOrEmpty(mCurrentNode.ContentNode["pdf"].Value));
 		string body = "";
 		if (gpxInsteadMail || pdfInsteadMail)
 		{

@@ -169,9 +169,9 @@ public sealed class WeatherInfos
     {
         Quaternion value = Quaternion.identity;
         if (current == null)
-            value = new Quaternion(0, 0, CurrentWeather.GetClosestWeather(DateTime.Now).wind_deg, 0);
+            value = Quaternion.Euler(0, 0, CurrentWeather.GetClosestWeather(DateTime.Now).wind_deg);
         else
-            value = new Quaternion(0, 0, current.wind_deg, 0);
+            value = Quaternion.Euler(0, 0, current.wind_deg);
         return value;
     }
     public static Sprite GetIcon(Weather current = null)

@@ -41,6 +41,7 @@ public class DataDownloader
         }
 
         yield return null;
+        noError = true;
         if (!ConfigurationManager.IsDemoMachine() || Directory.GetFiles(lJSONsDirPath).Length == 0)
         {
             yield return CoroutineObject.GetInstance().StartCoroutine(DownloadFiles(lJSONsDirPath, lURLs));
