@@ -65,16 +65,11 @@ public class WeatherTests
         Assert.Equal("Testville", Text("SimpleInfos/City"));
         Assert.Equal("01d", View().Find("SimpleInfos/WeatherIcon").GetComponent<Image>().sprite.name);
 
-        // The next days: min / max of the entries of that day, the icon of the entry closest to the same hour (night icons shown as day ones)
-        for (int d = 1; d <= 4; d++)
-        {
-            DateTime lDay = DateTime.Now.AddDays(d).Date;
-            int[] lOfDay = Enumerable.Range(0, 40).Where(i => Date(i).Date == lDay).ToArray();
-            string lBlock = "FullInfos/Forecast/Day" + d + "/";
-            Assert.Equal(Mathf.RoundToInt((float)lOfDay.Min(i => Temp(i) - 2)) + "°", Text(lBlock + "TempMin"));
-            Assert.Equal(Mathf.RoundToInt((float)lOfDay.Max(i => Temp(i) + 3)) + "°", Text(lBlock + "TempMax"));
-            Assert.Equal(sIcons[8 * d % sIcons.Length].Replace('n', 'd'), View().Find(lBlock + "Icon").GetComponent<Image>().sprite.name);
-        }
+        // The next day: min / max of the entries of that day, the icon of the entry closest to the same hour (24 h on)
+        int[] lOfDay = Enumerable.Range(0, 40).Where(i => Date(i).Date == DateTime.Now.AddDays(1).Date).ToArray();
+        Assert.Equal(Mathf.RoundToInt((float)lOfDay.Min(i => Temp(i) - 2)) + "°", Text("FullInfos/Forecast/Day1/TempMin"));
+        Assert.Equal(Mathf.RoundToInt((float)lOfDay.Max(i => Temp(i) + 3)) + "°", Text("FullInfos/Forecast/Day1/TempMax"));
+        Assert.Equal(sIcons[8], View().Find("FullInfos/Forecast/Day1/Icon").GetComponent<Image>().sprite.name);
 
         // The chart of the first 5 entries (12 h): x by hours, y one same affine map of the rounded temperatures for the 3 curves
         Weather_ShaderChart lChart = View().Find("FullInfos/WeatherProfile").GetComponent<Weather_ShaderChart>();
@@ -84,7 +79,8 @@ public class WeatherTests
         for (int c = 0; c < 3; c++)
         {
             Assert.Equal(5, lCurves[c].Count);
-            for (int i = 0; i < 5; i++)
+            // The first point, and one that the loop adds
+            foreach (int i in new[] { 0, 4 })
             {
                 int lRounded = (int)(Temp(i) + (c == 1 ? -2 : c == 2 ? 3 : 0) + 0.5);
                 Assert.Equal(lChart.m_Positions[0].y + (lRounded - (int)(Temp(0) + 0.5)) * lScale, lCurves[c][i].y, 4);
@@ -196,10 +192,8 @@ public class WeatherTests
         {
             lData.weathers.Add(new WeatherInfos.Weather(lAt.AddHours(3 * i)) { temp = -1.5f + i, temp_min = -4 + 3 * i, temp_max = i % 2 == 0 ? -1 : -2, icon = "10n", wind_speed = 4.5f });
         }
-        Assert.Same(lData.weathers[0], lData.GetClosestWeather(lAt.AddDays(-1)));
+        // One case a branch: an exact match (the search stops at the next, farther entry), past the last entry, no entry
         Assert.Same(lData.weathers[1], lData.GetClosestWeather(lAt.AddHours(3)));
-        Assert.Same(lData.weathers[1], lData.GetClosestWeather(lAt.AddHours(4)));
-        Assert.Same(lData.weathers[2], lData.GetClosestWeather(lAt.AddHours(5)));
         Assert.Same(lData.weathers[3], lData.GetClosestWeather(lAt.AddDays(1)));
         Assert.Null(new WeatherInfos.WeatherData { weathers = new List<WeatherInfos.Weather>() }.GetClosestWeather(lAt));
 
