@@ -8,7 +8,7 @@ using UnityEngine.Video;
 using Xunit;
 
 /// <summary>
-/// The idle screen, the camera's rotator strip, the bordering clouds and the small behaviours (LookAt, Loader, compass, slideshow thumbnails).
+/// The idle screen, the camera's rotator strip and compass, the bordering clouds and the small behaviours (LookAt, Loader, slideshow thumbnails).
 /// </summary>
 public class IdleTests
 {
@@ -61,7 +61,7 @@ public class IdleTests
     }
 
     [Fact]
-    public void CamRotator_StripSizedFromTheFieldOfView_ADragTurnsTheCameraAndScrollsTheStrip_HiddenOutsideTheBasicMode()
+    public void CamRotator_StripSizedFromTheFieldOfView_ADragTurnsTheCameraScrollsTheStripAndTheCompassNeedle_HiddenOutsideTheBasicMode()
     {
         TestProgram.Start();
         // The idle screen (open after the start) would take the drag
@@ -80,6 +80,7 @@ public class IdleTests
 
         // Dragging 90 px to the right turns the camera 9.149° to the left
         float lYaw = lCam.transform.eulerAngles.y;
+        float lNeedle = BaseApplication.GetInstance().MainCanvas.transform.Find("CompassModule/StaticPart/MobilePart").eulerAngles.z;
         StandIn.SetMouse(new Vector2(960, 40), true);
         StandIn.Step();
         StandIn.SetMouse(new Vector2(1005, 40), true);
@@ -90,6 +91,12 @@ public class IdleTests
         StandIn.Run(0.1f);
         Assert.Equal(-9.14928f, (lCam.transform.eulerAngles.y - lYaw + 540) % 360 - 180, 2);
         Assert.Equal(-l360 / 2 + lCam.transform.eulerAngles.y / 360, lImage.uvRect.x, 4);
+
+        // The compass (style: 100 px square, 520 px right of the bottom middle): its needle turned by the camera's angle
+        RectTransform lCompass = (RectTransform)BaseApplication.GetInstance().MainCanvas.transform.Find("CompassModule/StaticPart");
+        Vector3 lCorner = lCompass.TransformPoint(new Vector3(lCompass.rect.x, lCompass.rect.y, 0));
+        Assert.Equal(new Rect(1430, 10, 100, 100), new Rect(lCorner.x, lCorner.y, lCompass.rect.width, lCompass.rect.height));
+        Assert.Equal(-9.14928f, (lCompass.Find("MobilePart").eulerAngles.z - lNeedle + 540) % 360 - 180, 2);
 
         lCam.SetCamMode(CamMode.RotateAround, null);
         StandIn.Step();
@@ -125,7 +132,7 @@ public class IdleTests
     }
 
     [Fact]
-    public void LookAt_FacesTheCameraKeepingFrozenAxes_LoaderTurnsBySteps_CompassFillsTheCanvas()
+    public void LookAt_FacesTheCameraKeepingFrozenAxes_LoaderTurnsBySteps()
     {
         TestProgram.Start();
         GameObject lLookAt = new GameObject("IdleLookAt");
@@ -142,14 +149,8 @@ public class IdleTests
         StandIn.Run(0.2f);
         Assert.Equal(270f, lLoader.transform.localEulerAngles.z, 3);
 
-        CompassModule lCompass = new GameObject("IdleCompass").AddComponent<CompassModule>();
-        lCompass.StartCoroutine(lCompass.Setup(null));
-        Assert.Equal(BaseApplication.GetInstance().MainCanvas.transform, lCompass.transform.parent);
-        Assert.Equal(((RectTransform)lCompass.transform.parent).rect, ((RectTransform)lCompass.transform).rect);
-
         Object.Destroy(lLookAt);
         Object.Destroy(lLoader);
-        Object.Destroy(lCompass.gameObject);
         StandIn.Step();
     }
 

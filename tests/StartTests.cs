@@ -30,7 +30,7 @@ public class StartTests
 
         string[] lModules = BaseApplication.GetInstance().GetModules().Select(m => m.GetType().Name).ToArray();
         Assert.Equal(new[] { "BorderingCloudsModule", "POIModule", "TrackModule", "ZoneModule", "Object3DModule", "LandmarkModule", "WeatherModule",
-            "SimulationModule", "POVModule", "StatisticModule", "OpenCloseModule", "YouAreHerePOI", "DynamicScreenModule", "CamRotatorModule",
+            "SimulationModule", "POVModule", "StatisticModule", "OpenCloseModule", "YouAreHerePOI", "DynamicScreenModule", "CamRotatorModule", "CompassModule",
             "WebcamModule", "DownloadModule", "PDFModule" }, lModules);
 
         // The home page: one item per top menu of the data, in data order

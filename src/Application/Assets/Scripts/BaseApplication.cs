@@ -147,6 +147,8 @@ public abstract class BaseApplication : MonoBehaviour
 
         yield return StartCoroutine(Time(DefaultSetup<CamRotatorModule>,"RotatorModule", "Recherche du nord ...", 0.95f));
 
+        yield return StartCoroutine(Time(DefaultSetup<CompassModule>,"CompassModule", "Chargement de la boussole ...", 0.96f));
+
         yield return StartCoroutine(Time(DefaultSetup<WebcamModule>,"WebcamModule", "WebcamModule ...", 0.98f));
 
 		yield return StartCoroutine(Time(SetupDownloadModule,"DlModule", "Chargement du module de mails...", 0.99f));

@@ -35,6 +35,29 @@ public class CompassModule : MonoBehaviour, IModule
         rect.offsetMax = Vector2.zero;
         rect.localScale = Vector3.one;
 
+        // la boussole ne fait qu'afficher : elle laisse passer les clics
+        gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false;
+
+        compassStaticPart = new GameObject("StaticPart").AddComponent<Image>();
+        compassStaticPart.sprite = pStyle.GetSprite(CompassModuleStyle.Background);
+        RectTransform lStaticRt = compassStaticPart.rectTransform;
+        lStaticRt.SetParent(rect);
+        lStaticRt.localScale = Vector3.one;
+        lStaticRt.pivot = lStaticRt.anchorMax = lStaticRt.anchorMin = new Vector2(0.5f, 0);
+        lStaticRt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, pStyle.GetVec2(CompassModuleStyle.Size).x);
+        lStaticRt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, pStyle.GetVec2(CompassModuleStyle.Size).y);
+        lStaticRt.anchoredPosition = pStyle.GetVec2(CompassModuleStyle.Position);
+
+        compassMobilePart = new GameObject("MobilePart").AddComponent<Image>();
+        compassMobilePart.sprite = pStyle.GetSprite(CompassModuleStyle.FrontImage);
+        RectTransform lMobileRt = compassMobilePart.rectTransform;
+        lMobileRt.SetParent(lStaticRt);
+        lMobileRt.localScale = Vector3.one;
+        lMobileRt.anchorMin = Vector2.zero;
+        lMobileRt.anchorMax = Vector2.one;
+        lMobileRt.offsetMin = Vector2.zero;
+        lMobileRt.offsetMax = Vector2.zero;
+
         camTransform = BaseApplication.GetInstance().CameraMgr.transform;
         yield return null;
     }
@@ -53,7 +76,8 @@ public class CompassModule : MonoBehaviour, IModule
 
     public void UpdateModule()
     {
-
+        // l'aiguille garde le nord : elle tourne avec le cap de la caméra
+        compassMobilePart.rectTransform.localEulerAngles = new Vector3(0, 0, camTransform.eulerAngles.y);
     }
 
     void Update()
