@@ -4,8 +4,8 @@ using Xunit;
 /// <summary>
 /// Taps on the map (TouchManager, MenuManager.OnTouchClick) on the objects of tests/TestData/json-fr/map.json:
 /// the hike's track runs east then north from Lambert (1003000, 6539400), the POI map-prive (not selectable) lies on it,
-/// the zone is a quadrilateral west of the track, whose corner cuts into the track's box. The taps stay in the band
-/// of the screen (y 270 to 430) that no view covers.
+/// the zone is a quadrilateral west of the track, whose corner cuts into the track's box, the POI map-meteo lies far to the
+/// north-east. The taps stay in the band of the screen (y 250 to 450) that no view covers, but for the weather view's.
 /// </summary>
 public class MapTapTests
 {
@@ -24,14 +24,40 @@ public class MapTapTests
     }
 
     [Fact]
-    public void Tap_InTheTracksBox_OpensItWithin40PixelsOfItsNearestPointOnly()
+    public void Tap_OnEitherSideOfEachLeg_OpensTheTrackWithin40PixelsOfItsNearestPointOnly()
     {
+        // The middle of each leg and the way across it: the outer sides (south, east) lie outside the box of the track's points
+        Vector2[] lLegs = { new Vector2(1004000, 6539400), new Vector2(1006000, 6540450) };
+        Vector2[] lAcross = { new Vector2(0, 1), new Vector2(1, 0) };
+        for (int i = 0; i < lLegs.Length; i++)
+        {
+            foreach (int lSide in new[] { 1, -1 })
+            {
+                Open("/map-lieux");
+                Assert.Equal("/map-lieux/map-rando", TapAt(Beside(lLegs[i], lAcross[i] * lSide, 30)));
+                Open("/map-lieux");
+                Assert.Equal("/map-lieux", TapAt(Beside(lLegs[i], lAcross[i] * lSide, 50)));
+            }
+        }
+        TestProgram.NavigateTo("/");
+    }
+
+    [Fact]
+    public void Tap_BesideTheSmallWeatherView_ReachesTheMap_OnItOpensTheFullView()
+    {
+        // map-meteo lies where the weather's full view (hidden) would be
         Open("/map-lieux");
-        // 20 and 50 px above the line: the nearest points on the track are 27 and 74 px away on screen
-        Vector2 lOnTrack = At(1004500, 6539400);
-        Assert.Equal("/map-lieux/map-rando", TapAt(lOnTrack + new Vector2(0, 20)));
-        Open("/map-lieux");
-        Assert.Equal("/map-lieux", TapAt(lOnTrack + new Vector2(0, 50)));
+        RectTransform lWeather = (RectTransform)BaseApplication.GetInstance().MainCanvas.transform.Find("Jalrobex_Weather");
+        RectTransform lFull = (RectTransform)lWeather.Find("FullInfos");
+        Assert.True(lFull.rect.Contains(lFull.InverseTransformPoint(OnScreen("map-meteo"))));
+        Assert.Equal("/map-lieux/map-meteo", TapAt(OnScreen("map-meteo")));
+
+        TestProgram.Tap(lWeather);
+        StandIn.Run(0.5f);
+        Assert.Equal(lFull.sizeDelta, lWeather.sizeDelta);
+        TestProgram.Tap(lWeather);
+        StandIn.Run(0.5f);
+        Assert.Equal(new Vector2(300, 120), lWeather.sizeDelta);
         TestProgram.NavigateTo("/");
     }
 
@@ -93,6 +119,20 @@ public class MapTapTests
     {
         BaseApplication lApp = BaseApplication.GetInstance();
         return lApp.CameraMgr.WorldToScreenPoint(lApp.WorldMng.VerticalProjectPositionsOnTerrain(lApp.CoordSystem.GPSToWorld(new GPSCoords(pX, pY))));
+    }
+
+    /// <summary>
+    /// Screen position pPixels from a Lambert 93 point on the terrain, along the Lambert direction pAcross.
+    /// </summary>
+    private static Vector2 Beside(Vector2 pPoint, Vector2 pAcross, float pPixels)
+    {
+        float lMetres = 100;
+        for (int i = 0; i < 2; i++)
+        {
+            Vector2 lBeside = pPoint + pAcross * lMetres;
+            lMetres *= pPixels / Vector2.Distance(At(pPoint.x, pPoint.y), At(lBeside.x, lBeside.y));
+        }
+        return At(pPoint.x + pAcross.x * lMetres, pPoint.y + pAcross.y * lMetres);
     }
 
     private static Vector2 OnScreen(string pId)

@@ -108,6 +108,22 @@ public class MenuTests
     }
 
     [Fact]
+    public void SeasonSwitch_ATapOnItsMiddleSwitchesTheSeason_AtHomeAndWithAHikeCardOpen()
+    {
+        Wake();
+        SeasonEnum lSeason = Season.selectedSeason;
+        Tap(View.Find("SeasonSwitch"));
+        Assert.NotEqual(lSeason, Season.selectedSeason);
+
+        // The card shows the hike's elevation profile at the bottom of the screen
+        TestProgram.NavigateTo("/m-liste/m-col");
+        Assert.True(Module<SimulationModule>().mProfil.gameObject.activeSelf);
+        Tap(View.Find("SeasonSwitch"));
+        Assert.Equal(lSeason, Season.selectedSeason);
+        TestProgram.NavigateTo("/");
+    }
+
+    [Fact]
     public void Timeout_WithoutInput_GoesHome_AndActivatesTheIdleScreen()
     {
         Wake();

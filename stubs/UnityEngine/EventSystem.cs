@@ -53,21 +53,25 @@ namespace UnityEngine.EventSystems
             return hits.ConvertAll(h => new RaycastResult { gameObject = h.Value });
         }
 
-        // Depth first (the draw order); a CanvasGroup that does not block raycasts hides its subtree.
+        // Depth first (the draw order); a CanvasGroup that does not block raycasts hides its subtree, a RectMask2D the
+        // part of its subtree outside its rect.
         static void Walk(Transform t, Vector2 p, List<KeyValuePair<long, GameObject>> hits)
         {
             if (!t.gameObject.activeInHierarchy) return;
             CanvasGroup group = t.GetComponent<CanvasGroup>();
             if (group != null && group.enabled && !group.blocksRaycasts) return;
+            RectMask2D mask = t.GetComponent<RectMask2D>();
+            if (mask != null && mask.enabled && !Contains((RectTransform)t, p)) return;
             Graphic g = t.GetComponent<Graphic>();
             Canvas canvas = g != null && g.enabled ? g.GetComponentInParent<Canvas>() : null;
-            if (canvas != null)
-            {
-                RectTransform rt = g.rectTransform;
-                if (rt.rect.Contains(rt.InverseTransformPoint(new Vector3(p.x, p.y, rt.position.z))))
-                    hits.Add(new KeyValuePair<long, GameObject>(((long)canvas.sortingOrder << 32) + hits.Count, t.gameObject));
-            }
+            if (canvas != null && Contains(g.rectTransform, p))
+                hits.Add(new KeyValuePair<long, GameObject>(((long)canvas.sortingOrder << 32) + hits.Count, t.gameObject));
             foreach (Transform c in t) Walk(c, p, hits);
+        }
+
+        static bool Contains(RectTransform rt, Vector2 p)
+        {
+            return rt.rect.Contains(rt.InverseTransformPoint(new Vector3(p.x, p.y, rt.position.z)));
         }
 
         // Touches when there are some, else the mouse (pointer -1).

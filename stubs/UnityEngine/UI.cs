@@ -88,6 +88,9 @@ namespace UnityEngine.UI
         public float preferredHeight { get; set; } = -1;
     }
 
+    // Clips its children to its rect: the EventSystem's raycast skips them outside it.
+    public class RectMask2D : MonoBehaviour { }
+
     // The canvas keeps a scale factor of 1 (Unity's default constant pixel size).
     public class CanvasScaler : MonoBehaviour { }
 

@@ -55,11 +55,14 @@ public class Displayer3D
         }
     }
 
+    /// <summary>
+    /// Un autre groupe, ou le même deux fois (un menu du même nom rouvert avant que celui-ci ne se ferme), contient la donnée
+    /// </summary>
     private bool IsInOtherGroup(DataNode pNode, string pGroupName)
     {
         foreach (KeyValuePair<string, List<DataNode>> lGroup in mGroups)
         {
-            if (lGroup.Key != pGroupName && lGroup.Value.Contains(pNode))
+            if (lGroup.Value.FindAll(n => n == pNode).Count > (lGroup.Key == pGroupName ? 1 : 0))
             {
                 return true;
             }

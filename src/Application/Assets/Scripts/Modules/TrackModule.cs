@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class TrackStyle : InfosEnum
@@ -15,19 +16,38 @@ public class TrackStyle : InfosEnum
 }
 
 /// <summary>
-/// Affiche les tracés : une ligne par tracé, dans une boîte de collision qui englobe ses points.
+/// Affiche les tracés : une ligne par tracé, dans une boîte de collision qui englobe ses points et la bande autour
+/// d'eux où MenuManager.OnTouchClick ouvre le tracé (40 pixels).
 /// </summary>
 public class TrackModule : MapObjectModule<Track>
 {
     protected override GameObject CreateObject(Track pTrack)
     {
         GameObject lGo = CreateBoxOver(pTrack.Points);
+        lGo.GetComponent<BoxCollider>().size += Vector3.one * 2 * GroundWidthOfPixels(pTrack.Points, 40);
         LineRenderer lLine = lGo.AddComponent<LineRenderer>();
         lLine.material = new Material(Shader.Find("Sprites/Default"));
         lLine.widthMultiplier = StyleFor(pTrack, TrackStyle.width).GetFloat(TrackStyle.width) * BaseApplication.GetInstance().CoordSystem.Scale;
         lLine.positionCount = pTrack.Points.Count;
         lLine.SetPositions(pTrack.Points.ToArray());
         return lGo;
+    }
+
+    /// <summary>
+    /// Largeur au sol de pPixels pixels de l'écran au point le plus éloigné, vu de la caméra (en mode Basic, elle ne fait que
+    /// tourner sur place) : distance * angle par pixel / sinus de l'angle sous lequel elle voit le sol.
+    /// </summary>
+    private static float GroundWidthOfPixels(List<Vector3> pPoints, float pPixels)
+    {
+        Camera lCam = BaseApplication.GetInstance().CameraMgr.GetCamera();
+        float lPixelAngle = 2 * Mathf.Tan(lCam.fieldOfView * 0.5f * Mathf.Deg2Rad) / Screen.height;
+        float lWidth = 0;
+        foreach (Vector3 lP in pPoints)
+        {
+            Vector3 lToPoint = lP - lCam.transform.position;
+            lWidth = Mathf.Max(lWidth, pPixels * lPixelAngle * lToPoint.sqrMagnitude / Mathf.Max(-lToPoint.y, 0.01f));
+        }
+        return lWidth;
     }
 
     protected override void SetLook(Track pTrack, bool pSelected)
