@@ -1,5 +1,7 @@
 using System.Drawing.Imaging;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using SimpleJSON;
 using TMPro;
 using UnityEngine;
@@ -8,7 +10,7 @@ using UnityEngine.Video;
 using Xunit;
 
 /// <summary>
-/// The idle screen, the camera's rotator strip and compass, the bordering clouds and the small behaviours (LookAt, Loader, slideshow thumbnails).
+/// The idle screen, the camera's rotator strip and compass, the bordering clouds, the you-are-here marker, the mail window's loader and the slideshow thumbnails.
 /// </summary>
 public class IdleTests
 {
@@ -132,26 +134,44 @@ public class IdleTests
     }
 
     [Fact]
-    public void LookAt_FacesTheCameraKeepingFrozenAxes_LoaderTurnsBySteps()
+    public void YouAreHere_FacesTheCameraUpright_TheMailWindowsLoaderTurnsBySteps()
     {
         TestProgram.Start();
-        GameObject lLookAt = new GameObject("IdleLookAt");
-        lLookAt.transform.position = BaseApplication.GetInstance().CameraMgr.transform.position - new Vector3(10, 20, 10);
-        lLookAt.AddComponent<LookAt>().freezeXRotation = true;
-        GameObject lLoader = new GameObject("IdleLoader");
-        lLoader.AddComponent<Loader>();
-        StandIn.Step();
-        Assert.Equal(0f, lLookAt.transform.eulerAngles.x, 3);
-        Assert.Equal(45f, lLookAt.transform.eulerAngles.y, 3);
-        Assert.Equal(315f, lLoader.transform.localEulerAngles.z, 3);
-        StandIn.Run(0.4f);
-        Assert.Equal(315f, lLoader.transform.localEulerAngles.z, 3);
-        StandIn.Run(0.2f);
-        Assert.Equal(270f, lLoader.transform.localEulerAngles.z, 3);
+        // The marker (LookAt with the X axis frozen) turns about its vertical axis towards the camera, which looks down on it
+        Transform lMarker = TestProgram.Module<YouAreHerePOI>().transform;
+        Vector3 lToCamera = BaseApplication.GetInstance().CameraMgr.transform.position - lMarker.position;
+        Assert.Equal(0f, lMarker.eulerAngles.x, 3);
+        Assert.Equal(Quaternion.LookRotation(lToCamera).eulerAngles.y, lMarker.eulerAngles.y, 2);
 
-        Object.Destroy(lLookAt);
-        Object.Destroy(lLoader);
-        StandIn.Step();
+        // The mail window's loader, while a mail server that never answers keeps the send going: 45° every 0.5 s
+        DownloadModule lMail = TestProgram.Module<DownloadModule>();
+        TestProgram.Wake();
+        TestProgram.NavigateTo("/dl-fiches/dl-rando");
+        TcpListener lSilent = new TcpListener(IPAddress.Loopback, TestProgram.SmtpPort);
+        lSilent.Start();
+        try
+        {
+            TestProgram.Tap(lMail.mailButton);
+            TestProgram.Tap(lMail.firstValidation);
+            float lAngle = lMail.Loader.localEulerAngles.z;
+            TestProgram.Tap(lMail.validateButton);
+            StandIn.Step();
+            Assert.True(lMail.Loader.gameObject.activeInHierarchy);
+            Assert.Equal((lAngle + 315) % 360, lMail.Loader.localEulerAngles.z, 3);
+            StandIn.Run(0.4f);
+            Assert.Equal((lAngle + 315) % 360, lMail.Loader.localEulerAngles.z, 3);
+            StandIn.Run(0.2f);
+            Assert.Equal((lAngle + 270) % 360, lMail.Loader.localEulerAngles.z, 3);
+            lSilent.Stop();
+            Assert.True(StandIn.RunUntil(() => lMail.final_Window.gameObject.activeSelf, 60));
+            TestProgram.Tap(lMail.finishButton);
+            TestProgram.Tap(lMail.backButton);
+        }
+        finally
+        {
+            lSilent.Stop();
+            TestProgram.NavigateTo("/");
+        }
     }
 
     [Fact]

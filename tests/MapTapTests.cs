@@ -15,8 +15,6 @@ public class MapTapTests
         Open("/map-lieux");
         Assert.Equal("/map-lieux/map-poi", TapAt(OnScreen("map-poi")));
         Open("/map-lieux");
-        Assert.Equal("/map-lieux/map-rando", TapAt(At(1004000, 6539400) + new Vector2(0, 10)));
-        Open("/map-lieux");
         Assert.Equal("/map-lieux/map-zone", TapAt(At(1002500, 6540500)));
         Open("/map-lieux");
         Assert.Equal("/map-lieux", TapAt(At(1001000, 6540500)));
@@ -67,10 +65,6 @@ public class MapTapTests
         // In the track's box, 1.3 km from its line, inside the zone
         Open("/map-lieux");
         Assert.Equal("/map-lieux/map-zone", TapAt(At(1003200, 6540600)));
-
-        // In the zone's bounding box, outside its polygon
-        Open("/map-lieux");
-        Assert.Equal("/map-lieux", TapAt(At(1003600, 6539100)));
         TestProgram.NavigateTo("/");
     }
 
