@@ -1,5 +1,7 @@
 using System.Drawing.Imaging;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using SimpleJSON;
 using TMPro;
 using UnityEngine;
@@ -8,7 +10,7 @@ using UnityEngine.Video;
 using Xunit;
 
 /// <summary>
-/// The idle screen, the camera's rotator strip, the bordering clouds and the small behaviours (LookAt, Loader, compass, slideshow thumbnails).
+/// The idle screen, the camera's rotator strip and compass, the bordering clouds, the you-are-here marker, the mail window's loader and the slideshow thumbnails.
 /// </summary>
 public class IdleTests
 {
@@ -61,7 +63,7 @@ public class IdleTests
     }
 
     [Fact]
-    public void CamRotator_StripSizedFromTheFieldOfView_ADragTurnsTheCameraAndScrollsTheStrip_HiddenOutsideTheBasicMode()
+    public void CamRotator_StripSizedFromTheFieldOfView_ADragTurnsTheCameraScrollsTheStripAndTheCompassNeedle_HiddenOutsideTheBasicMode()
     {
         TestProgram.Start();
         // The idle screen (open after the start) would take the drag
@@ -80,6 +82,7 @@ public class IdleTests
 
         // Dragging 90 px to the right turns the camera 9.149° to the left
         float lYaw = lCam.transform.eulerAngles.y;
+        float lNeedle = BaseApplication.GetInstance().MainCanvas.transform.Find("CompassModule/StaticPart/MobilePart").eulerAngles.z;
         StandIn.SetMouse(new Vector2(960, 40), true);
         StandIn.Step();
         StandIn.SetMouse(new Vector2(1005, 40), true);
@@ -90,6 +93,12 @@ public class IdleTests
         StandIn.Run(0.1f);
         Assert.Equal(-9.14928f, (lCam.transform.eulerAngles.y - lYaw + 540) % 360 - 180, 2);
         Assert.Equal(-l360 / 2 + lCam.transform.eulerAngles.y / 360, lImage.uvRect.x, 4);
+
+        // The compass (style: 100 px square, 520 px right of the bottom middle): its needle turned by the camera's angle
+        RectTransform lCompass = (RectTransform)BaseApplication.GetInstance().MainCanvas.transform.Find("CompassModule/StaticPart");
+        Vector3 lCorner = lCompass.TransformPoint(new Vector3(lCompass.rect.x, lCompass.rect.y, 0));
+        Assert.Equal(new Rect(1430, 10, 100, 100), new Rect(lCorner.x, lCorner.y, lCompass.rect.width, lCompass.rect.height));
+        Assert.Equal(-9.14928f, (lCompass.Find("MobilePart").eulerAngles.z - lNeedle + 540) % 360 - 180, 2);
 
         lCam.SetCamMode(CamMode.RotateAround, null);
         StandIn.Step();
@@ -125,32 +134,44 @@ public class IdleTests
     }
 
     [Fact]
-    public void LookAt_FacesTheCameraKeepingFrozenAxes_LoaderTurnsBySteps_CompassFillsTheCanvas()
+    public void YouAreHere_FacesTheCameraUpright_TheMailWindowsLoaderTurnsBySteps()
     {
         TestProgram.Start();
-        GameObject lLookAt = new GameObject("IdleLookAt");
-        lLookAt.transform.position = BaseApplication.GetInstance().CameraMgr.transform.position - new Vector3(10, 20, 10);
-        lLookAt.AddComponent<LookAt>().freezeXRotation = true;
-        GameObject lLoader = new GameObject("IdleLoader");
-        lLoader.AddComponent<Loader>();
-        StandIn.Step();
-        Assert.Equal(0f, lLookAt.transform.eulerAngles.x, 3);
-        Assert.Equal(45f, lLookAt.transform.eulerAngles.y, 3);
-        Assert.Equal(315f, lLoader.transform.localEulerAngles.z, 3);
-        StandIn.Run(0.4f);
-        Assert.Equal(315f, lLoader.transform.localEulerAngles.z, 3);
-        StandIn.Run(0.2f);
-        Assert.Equal(270f, lLoader.transform.localEulerAngles.z, 3);
+        // The marker (LookAt with the X axis frozen) turns about its vertical axis towards the camera, which looks down on it
+        Transform lMarker = TestProgram.Module<YouAreHerePOI>().transform;
+        Vector3 lToCamera = BaseApplication.GetInstance().CameraMgr.transform.position - lMarker.position;
+        Assert.Equal(0f, lMarker.eulerAngles.x, 3);
+        Assert.Equal(Quaternion.LookRotation(lToCamera).eulerAngles.y, lMarker.eulerAngles.y, 2);
 
-        CompassModule lCompass = new GameObject("IdleCompass").AddComponent<CompassModule>();
-        lCompass.StartCoroutine(lCompass.Setup(null));
-        Assert.Equal(BaseApplication.GetInstance().MainCanvas.transform, lCompass.transform.parent);
-        Assert.Equal(((RectTransform)lCompass.transform.parent).rect, ((RectTransform)lCompass.transform).rect);
-
-        Object.Destroy(lLookAt);
-        Object.Destroy(lLoader);
-        Object.Destroy(lCompass.gameObject);
-        StandIn.Step();
+        // The mail window's loader, while a mail server that never answers keeps the send going: 45° every 0.5 s
+        DownloadModule lMail = TestProgram.Module<DownloadModule>();
+        TestProgram.Wake();
+        TestProgram.NavigateTo("/dl-fiches/dl-rando");
+        TcpListener lSilent = new TcpListener(IPAddress.Loopback, TestProgram.SmtpPort);
+        lSilent.Start();
+        try
+        {
+            TestProgram.Tap(lMail.mailButton);
+            TestProgram.Tap(lMail.firstValidation);
+            float lAngle = lMail.Loader.localEulerAngles.z;
+            TestProgram.Tap(lMail.validateButton);
+            StandIn.Step();
+            Assert.True(lMail.Loader.gameObject.activeInHierarchy);
+            Assert.Equal((lAngle + 315) % 360, lMail.Loader.localEulerAngles.z, 3);
+            StandIn.Run(0.4f);
+            Assert.Equal((lAngle + 315) % 360, lMail.Loader.localEulerAngles.z, 3);
+            StandIn.Run(0.2f);
+            Assert.Equal((lAngle + 270) % 360, lMail.Loader.localEulerAngles.z, 3);
+            lSilent.Stop();
+            Assert.True(StandIn.RunUntil(() => lMail.final_Window.gameObject.activeSelf, 60));
+            TestProgram.Tap(lMail.finishButton);
+            TestProgram.Tap(lMail.backButton);
+        }
+        finally
+        {
+            lSilent.Stop();
+            TestProgram.NavigateTo("/");
+        }
     }
 
     [Fact]
