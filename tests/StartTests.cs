@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -40,5 +41,29 @@ public class StartTests
         Assert.Equal(lTopMenus, Enumerable.Range(0, lHome.childCount).Select(i => lHome.GetChild(i).Find("ItemName").GetComponent<UnityEngine.UI.Text>().text).ToArray());
         Assert.True(BaseApplication.GetInstance().WorldMng.IsReady());
         Assert.Equal("/", BaseApplication.GetInstance().MenuMgr.CurrentUrl);
+    }
+
+    [Fact]
+    public void SwitchApplication_ShowsTheLoadingScreenWithTheStepAndItsBar_ThenRemovesIt()
+    {
+        TestProgram.Start();
+        Transform lScreen = null;
+        Assert.Contains(TestProgram.cLoaded, TestProgram.RunUntilLoaded(() =>
+        {
+            BaseApplication.GetInstance().SwitchApplication("", "");
+            Assert.True(StandIn.RunUntil(() => GameObject.Find("LoadingScreen(Clone)/Background/Info")?.GetComponent<Text>().text == "Récupération de la météo ...", 120));
+            lScreen = GameObject.Find("LoadingScreen(Clone)").transform;
+            Assert.Equal(0.78f, ((RectTransform)lScreen.Find("Background/MainBack/Bar")).anchorMax.x);
+            Assert.False(lScreen.Find("Background/SecondBack").gameObject.activeSelf);
+        }, 120));
+        StandIn.Step();
+        Assert.True(lScreen == null);
+
+        // A tap now reaches the home menu
+        TestProgram.Wake();
+        TestProgram.Tap(BaseApplication.GetInstance().MainCanvas.transform.Find("JalrobexMenu/Home/Menus").GetChild(0));
+        StandIn.Run(1f);
+        Assert.Equal(DataManager.GetInstance().GetAllNode().First(n => n.Url.LastIndexOf('/') == 0).Url, BaseApplication.GetInstance().MenuMgr.CurrentUrl);
+        TestProgram.NavigateTo("/");
     }
 }
