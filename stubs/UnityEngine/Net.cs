@@ -39,17 +39,25 @@ namespace UnityEngine.Networking
         internal override void Receive(Stream s) { using (FileStream f = File.Create(mPath)) s.CopyTo(f); }
     }
 
-    public class UnityWebRequest
+    // Disposable as in Unity: a disposed request no longer hands on its download handler.
+    public class UnityWebRequest : IDisposable
     {
         readonly string mUrl;
         internal volatile bool mDone;
+        volatile bool mDisposed;
+        DownloadHandler mHandler;
         volatile string mError;
         volatile bool mHttpError;
 
         public UnityWebRequest(string url) { mUrl = url; }
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri) { downloadHandler = new DownloadHandler() }; }
 
-        public DownloadHandler downloadHandler { get; set; }
+        public DownloadHandler downloadHandler
+        {
+            get { if (mDisposed) throw new ObjectDisposedException("UnityWebRequest"); return mHandler; }
+            set { mHandler = value; }
+        }
+        public void Dispose() { mDisposed = true; }
         public int timeout { get; set; }
         public string error { get { return mError; } }
         public bool isHttpError { get { return mHttpError; } }
