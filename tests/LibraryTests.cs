@@ -29,6 +29,8 @@ public class LibraryTests
         Assert.Equal(10f, lHit.Value.x, 3);
         Assert.Equal(0f, lHit.Value.y, 3);
         Assert.Null(Geometry.GetRayPlaneIntersectionPoint(Vector3.zero, Vector3.up, new Vector3(0, 10, 0), Vector3.right));
+        // The plane behind the ray's origin
+        Assert.Null(Geometry.GetRayPlaneIntersectionPoint(Vector3.zero, Vector3.up, new Vector3(0, 10, 0), new Vector3(1, 1, 0)));
 
         Assert.True(Geometry.Intersects(new Vector3(0, 0, 0), new Vector3(2, 0, 2), new Vector3(0, 0, 2), new Vector3(2, 0, 0)));
         Assert.False(Geometry.Intersects(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 0, 2), new Vector3(1, 0, 2)));
@@ -85,6 +87,11 @@ public class LibraryTests
         Assert.False(lTree.IsLeaf("012"));
         Assert.True(lTree.IsLeaf("012301230123"));
         Assert.Equal(new[] { "010", "011", "012", "013" }, lTree.GetChildren("01"));
+
+        // A root away from the origin: the nodes move with it
+        lTree = new QuadTree(new Bounds(new Vector3(1000, 4, -2000), new Vector3(5000, 1, 5000)), 12);
+        Assert.Equal(new Vector3(1000, 4, -2000), lTree.GetAABB("0").center);
+        Assert.Equal(new Vector3(-250, 4, -3250), lTree.GetAABB("01").center);
     }
 
     [Fact]

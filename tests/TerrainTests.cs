@@ -1,5 +1,10 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using SimpleJSON;
 using Terrain_AutoDDS;
 using UnityEngine;
@@ -7,7 +12,8 @@ using Xunit;
 
 /// <summary>
 /// The terrain (WorldModule) as BaseApplication sets it up on the run's terrain (tests/TestTerrain.cs):
-/// tiles streamed around the viewer, their heightmaps, the coordinates, the seasons, the limits, the trees.
+/// tiles streamed around the viewer, their heightmaps, the coordinates, the seasons, the limits, the trees and the forest's tiling;
+/// and the tile cache's texture slots.
 /// </summary>
 public class TerrainTests
 {
@@ -102,6 +108,58 @@ public class TerrainTests
         Style lStyle = Style.GetStyle("WorldModule");
         Assert.Same(Resources.Load<Texture2D>(lStyle.GetString(WorldModuleStyle.tree_summer)), lWorld.summerMat.GetTexture("_Tree"));
         Assert.Same(Resources.Load<Texture2D>(lStyle.GetString(WorldModuleStyle.tree_winter)), lWorld.winterMat.GetTexture("_Tree"));
+
+        // The forest tiling file reads the same with a decimal comma (the kiosks) or a decimal point
+        string lForest = Path.Combine(TestProgram.Root, "forest.txt");
+        File.WriteAllText(lForest, "forest_scale_x=0.5\nforest_scale_y=1,25\nforest_offset_x=-2.5");
+        PropertyInfo lPath = typeof(ConfigurationManager).GetProperty("forestConfigPath");
+        MethodInfo lRead = typeof(WorldModule).GetMethod("ReadForestConfig", BindingFlags.NonPublic | BindingFlags.Instance);
+        CultureInfo lCulture = Thread.CurrentThread.CurrentCulture;
+        lPath.SetValue(null, lForest);
+        try
+        {
+            foreach (string lName in new[] { "fr-FR", "en-US" })
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo(lName);
+                Assert.Equal(new Vector4(0.5f, 1.25f, -2.5f, 0), ((ForestConfig)lRead.Invoke(lWorld, null)).m_ScaleOffset);
+            }
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = lCulture;
+            lPath.SetValue(null, "");
+        }
+    }
+
+    [Fact]
+    public void Cache_RefusesMoreColourTilesThanItsTextureSlots_AndReturns()
+    {
+        TestProgram.Start();
+        // 511 colour tiles of level 6, one more than the slots 1 to 510
+        string lSummary = Path.Combine(TestProgram.Root, "minmax-511.bin");
+        List<string> lIds = new List<string>();
+        using (BinaryWriter lWriter = new BinaryWriter(File.Create(lSummary)))
+        {
+            for (uint i = 0; i < 511; i++)
+            {
+                lWriter.Write(((ulong)((6u << 24) | i) << 32) | (1u << 28));
+                lIds.Add("0" + string.Concat(Enumerable.Range(0, 5).Select(k => (i >> (8 - 2 * k)) & 3)));
+            }
+        }
+        string lTerrain = Path.Combine(TestProgram.StreamingAssets, "terrain");
+        WorldCacheManager lCache = new WorldCacheManager(lSummary, "mnt", "rgb", Path.Combine(lTerrain, "nodata.raw"), Path.Combine(lTerrain, "nodata.dds"), "");
+        IEnumerator lBuild = lCache.BuildStaticData();
+        while (lBuild.MoveNext())
+        {
+        }
+        Assert.Equal(511, lIds.Count(lCache.nodeStaticDataDict.ContainsKey));
+
+        WorldModuleState lState = WorldModuleState.NotInitialized;
+        Thread lThread = new Thread(() => lState = lCache.PrepareRequests(lIds)) { IsBackground = true };
+        lThread.Start();
+        Assert.True(lThread.Join(5000), "the requests never end");
+        Assert.Equal(WorldModuleState.CacheSizeError, lState);
+        Assert.Equal(WorldModuleState.ReadyToRequest, lCache.PrepareRequests(lIds.GetRange(0, 510)));
     }
 
     private static string[] ShownTiles(WorldModule pWorld)

@@ -23,7 +23,8 @@ namespace Terrain_AutoDDS
 
         private int textureArraySize = 512;
 
-        public int cacheSize = 512;
+        // Free slots of the texture arrays: 1 to 510 (slot 0 holds the no-data tile)
+        public int cacheSize = 510;
 
         public int mntSideSize;
 

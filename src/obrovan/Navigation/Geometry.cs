@@ -27,6 +27,11 @@ public static class Geometry
 
             float t = (Vector3.Dot(planeNormal, planePoint) - Vector3.Dot(planeNormal, rayOrigin)) / Vector3.Dot(planeNormal, rayDirection);
 
+            if (t < 0f)
+            {
+                return null;
+            }
+
             return rayOrigin + (rayDirection * t);
         }
 
@@ -285,7 +290,7 @@ public static class Geometry
 
                 if ((start.x == end.x) && (start.z == end.z))
                 {
-                    Vector2 v2 = new Vector2((float)end.x - (float)start.x, (float)end.z - (float)start.z);
+                    Vector2 v2 = new Vector2((float)points[i].x - (float)start.x, (float)points[i].z - (float)start.z);
 
                     dist = Vector2.Dot(v2, v2);
                 }

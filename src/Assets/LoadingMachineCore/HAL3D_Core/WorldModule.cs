@@ -3,6 +3,7 @@ using Unity;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.IO;
 using System.Linq;
@@ -1357,29 +1358,29 @@ namespace Terrain_AutoDDS {
                             if (valuePair.Length == 2)
                             {
                                 float outFloat;
-                                string parsingStr = valuePair[1].Trim().Replace(".", ",");
+                                string parsingStr = valuePair[1].Trim().Replace(",", ".");
                                 switch (valuePair[0].Trim())
                                 {
                                     case "forest_scale_x":
-                                        if (float.TryParse(parsingStr, out outFloat))
+                                        if (float.TryParse(parsingStr, NumberStyles.Float, CultureInfo.InvariantCulture, out outFloat))
                                             config.m_ScaleOffset.x = outFloat;
                                         else
                                             Debug.LogError(fpath + ": 'forest_scale_x' field could not be parsed");
                                         break;
                                     case "forest_scale_y":
-                                        if (float.TryParse(parsingStr, out outFloat))
+                                        if (float.TryParse(parsingStr, NumberStyles.Float, CultureInfo.InvariantCulture, out outFloat))
                                             config.m_ScaleOffset.y = outFloat;
                                         else
                                             Debug.LogError(fpath + ": 'forest_scale_y' field could not be parsed");
                                         break;
                                     case "forest_offset_x":
-                                        if (float.TryParse(parsingStr, out outFloat))
+                                        if (float.TryParse(parsingStr, NumberStyles.Float, CultureInfo.InvariantCulture, out outFloat))
                                             config.m_ScaleOffset.z = outFloat;
                                         else
                                             Debug.LogError(fpath + ": 'forest_offset_x' field could not be parsed");
                                         break;
                                     case "forest_offset_y":
-                                        if (float.TryParse(parsingStr, out outFloat))
+                                        if (float.TryParse(parsingStr, NumberStyles.Float, CultureInfo.InvariantCulture, out outFloat))
                                             config.m_ScaleOffset.w = outFloat;
                                         else
                                             Debug.LogError(fpath + ": 'forest_offset_y' field could not be parsed");

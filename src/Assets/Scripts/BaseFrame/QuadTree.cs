@@ -14,6 +14,8 @@ public class QuadTree
 
     private Queue<string> cachedIdents;
 
+    private Vector3 cachedPoint;
+
     private int maxCacheCount;
 
     private int depth;
@@ -53,6 +55,13 @@ public class QuadTree
 
     public float SqrDistance_deprec(string ident, Vector3 p)
     {
+        if (p != cachedPoint)
+        {
+            cache.Clear();
+            cachedIdents.Clear();
+            cachedPoint = p;
+        }
+
         if (!cache.ContainsKey(ident))
         {
             if (cachedIdents.Count >= maxCacheCount)
@@ -87,7 +96,7 @@ public class QuadTree
         for (int i = 1; i < ident.Length; i++)
         {
             char iNode = ident[i];
-            float half = rootSize * Mathf.Pow(0.5f, i);
+            float half = rootSize * Mathf.Pow(0.5f, i + 1);
 
             if (iNode == '0')
             {
@@ -111,7 +120,7 @@ public class QuadTree
             }
         }
 
-        Vector3 center = new Vector3(translateX * 0.5f, translateZ * 0.5f, translateT * 0.5f);
+        Vector3 center = new Vector3(translateX, translateZ, translateT);
         Vector3 realSize = new Vector3(size, rootAABB.size.y, size);
         Bounds aabb = new Bounds(center, realSize);
         return aabb;
