@@ -71,20 +71,35 @@ public class WeatherTests
         Assert.Equal(Mathf.RoundToInt((float)lOfDay.Max(i => Temp(i) + 3)) + "°", Text("FullInfos/Forecast/Day1/TempMax"));
         Assert.Equal(sIcons[8], View().Find("FullInfos/Forecast/Day1/Icon").GetComponent<Image>().sprite.name);
 
-        // The chart of the first 5 entries (12 h): x by hours, y one same affine map of the rounded temperatures for the 3 curves
+        // The chart of the first 5 entries (12 h): x by hours; y places the rounded temperatures of the 3 curves on the range that the
+        // chart's captions show (_Amplitude), inside it: for the served forecast, for 13 to 25 degrees and for -23 to -13 degrees
         Weather_ShaderChart lChart = View().Find("FullInfos/WeatherProfile").GetComponent<Weather_ShaderChart>();
         Assert.Equal(new[] { 0f, 0.25f, 0.5f, 0.75f, 1f }, lChart.m_Positions.Select(p => (float)Math.Round(p.x, 4)));
-        float lScale = (lChart.m_Positions[3].y - lChart.m_Positions[0].y) / ((int)(Temp(3) + 0.5) - (int)(Temp(0) + 0.5));
-        var lCurves = new[] { lChart.m_Positions, lChart.m_PositionsMin, lChart.m_PositionsMax };
-        for (int c = 0; c < 3; c++)
+        foreach (float[] lBounds in new[] { null, new[] { 13f, 25f }, new[] { -23f, -13f } })
         {
-            Assert.Equal(5, lCurves[c].Count);
-            // The first point, and one that the loop adds
-            foreach (int i in new[] { 0, 4 })
+            List<WeatherInfos.Weather> lInfo = WeatherInfos.CurrentWeather.weathers.Take(5).ToList();
+            if (lBounds != null)
             {
-                int lRounded = (int)(Temp(i) + (c == 1 ? -2 : c == 2 ? 3 : 0) + 0.5);
-                Assert.Equal(lChart.m_Positions[0].y + (lRounded - (int)(Temp(0) + 0.5)) * lScale, lCurves[c][i].y, 4);
-                Assert.InRange(lCurves[c][i].y, 0f, 1f);
+                lInfo = Enumerable.Range(0, 5).Select(i => lBounds[0] + (lBounds[1] - lBounds[0]) * i / 4).Select((t, i) =>
+                    new WeatherInfos.Weather(Date(i)) { temp = t, temp_min = t, temp_max = t }).ToList();
+                WeatherInfos.Instance.CreateWeatherGraph(lChart.gameObject, Color.white, null, Color.white, lInfo);
+            }
+            Vector4 lRange = lChart.m_Material.GetVector("_Amplitude");
+            var lCurves = new[] { lChart.m_Positions, lChart.m_PositionsMin, lChart.m_PositionsMax };
+            for (int c = 0; c < 3; c++)
+            {
+                Assert.Equal(5, lCurves[c].Count);
+                for (int i = 0; i < 5; i++)
+                {
+                    int lRounded = (int)((c == 0 ? lInfo[i].temp : c == 1 ? lInfo[i].temp_min : lInfo[i].temp_max) + 0.5f);
+                    Assert.Equal(lRounded, lRange.z + lCurves[c][i].y * (lRange.w - lRange.z), 3);
+                    Assert.InRange(lCurves[c][i].y, 0f, 1f);
+                }
+            }
+            if (lBounds != null && lBounds[0] > 0)
+            {
+                // 20 % margins, the bottom down to a ten, the top up to a five
+                Assert.Equal((10f, 30f), (lRange.z, lRange.w));
             }
         }
 

@@ -254,10 +254,10 @@ public sealed class WeatherInfos
         minY = Mathf.Max(-20, minTemp - extendY);
         maxY = maxTemp + extendY;
 
-        minY = Mathf.Max(-20, Mathf.Floor(minY / 10f));
+        minY = Mathf.Max(-20, Mathf.Floor(minY / 10f) * 10);
         minY = Mathf.Max(-20, Mathf.Floor(minY / 5f)) * 5;
         if (minY > minTemp)
-            minY = Mathf.Max(0, minY - 50);
+            minY -= 50;
         if (maxY < maxTemp)
             maxY += 10;
         // reset the range if it is empty
@@ -281,6 +281,7 @@ public sealed class WeatherInfos
             ar.m_PositionsMax.Clear();
             ar.m_PositionsMin.Clear();
             float pos = 0;
+            maxY = Mathf.CeilToInt(maxY / 5F) * 5;
             float delta = maxY - minY;
             ar.m_Positions.Add(new Vector2(0, (((int)(pInfo[0].temp + 0.5f)) - minY) / delta));
             ar.m_PositionsMax.Add(new Vector2(0, (((int)(pInfo[0].temp_max + 0.5f)) - minY) / delta));
@@ -293,7 +294,6 @@ public sealed class WeatherInfos
                 ar.m_PositionsMin.Add(new Vector2(pos, (((int)(pInfo[i].temp_min + 0.5f)) - minY) / delta));
                 ar.m_Pos.Add(pos);
             }
-            maxY = Mathf.CeilToInt(maxY / 5F) * 5;
             ar.SetAmplitud(pInfo[0].Date.Hour, pInfo[0].Date.Hour + pLong, minY, maxY, newSegmentX, newSegmentY);
             //set the graph captions
             ar.DrawCaptions("h", "°");
