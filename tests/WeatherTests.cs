@@ -215,6 +215,8 @@ public class WeatherTests
         // Over a day: the lowest minimum and the highest maximum, below zero too
         Assert.Equal((-4f, -1f), WeatherInfos.GetMinimumMaximumTemp(lData.weathers));
 
+        // The entry's text, at 15:00 on a 24-hour clock
+        Assert.StartsWith("Le 10/03 à 15:00, il fera", lData.weathers[3].ToString());
         WeatherInfos.Weather lWeather = lData.weathers[0];
         Assert.Equal(-1.5f + " °C", WeatherInfos.GetTemp(lWeather));
         Assert.Equal(4.5f + " m/s", WeatherInfos.GetWind(lWeather));

@@ -419,7 +419,7 @@ public sealed class WeatherInfos
         public override string ToString()
         {
             return String.Format("Le {0} à {1}, il fera {2}°C. avec un vent de {3} m/s. Le temps sera : {4}",
-                Date.ToString("dd/MM"), Date.ToString("hh:mm tt"), temp, wind_speed, description);
+                Date.ToString("dd/MM"), Date.ToString("HH:mm"), temp, wind_speed, description);
         }
     }
 }
