@@ -11,7 +11,7 @@ public class Jalrobex_WeatherStyle : InfosEnum
 	public static Jalrobex_WeatherStyle IconBgColor = new Jalrobex_WeatherStyle("Jalrobex_Weather_IconBgColor", InfosType.Color, "Couleur de fond des blocs des jours suivants");
     public static Jalrobex_WeatherStyle lineColor = new Jalrobex_WeatherStyle("Jalrobex_Weather_profil-line-color", InfosType.Color, "Couleur de la ligne du profil");
     public static Jalrobex_WeatherStyle markupImg = new Jalrobex_WeatherStyle("Jalrobex_Weather_markupImg", InfosType.Image, "Puce affichée sur le graphe");
-    public static Jalrobex_WeatherStyle markupColor = new Jalrobex_WeatherStyle("Jalrobex_Weather_markupColor", InfosType.Image, "Couleur de la puce affichée sur le graphe");
+    public static Jalrobex_WeatherStyle markupColor = new Jalrobex_WeatherStyle("Jalrobex_Weather_markupColor", InfosType.Color, "Couleur de la puce affichée sur le graphe");
     public static Jalrobex_WeatherStyle Position = new Jalrobex_WeatherStyle("Jalrobex_Weather_position", InfosType.Vector2, "Position du bloc, à partir du top right");
 
     public override EnumerationType GetEnumType()
@@ -107,7 +107,7 @@ public class Jalrobex_Weather : MonoBehaviour, IWeatherMenu
                 var date = DateTime.Now.AddDays(i + 1);
                 var MainWeather = WeatherInfos.CurrentWeather.GetClosestWeather(date);
 
-                forecastInfo[i].Day.text = date.ToString("dddd d");
+                forecastInfo[i].Day.text = date.ToString("dddd d", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
                 forecastInfo[i].Day.text = CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage).TextInfo.ToTitleCase(forecastInfo[i].Day.text);
 
                 forecastInfo[i].Icon.sprite = WeatherInfos.GetIcon(MainWeather);

@@ -219,7 +219,7 @@ public sealed class WeatherInfos
         int newSegmentY = 5;
 
 
-        Material material = new Material(Shader.Find("Unlit/Weather_ShaderChart"));
+        Material material = ar.m_Material != null ? ar.m_Material : new Material(Shader.Find("Unlit/Weather_ShaderChart"));
         ar.m_Material = material;
         ar.m_LineType = Weather_ShaderChart.LineType.CubicSpline;
         ar.m_DrawLineType = Weather_ShaderChart.DrawLineType.DrawLine1;
@@ -280,6 +280,7 @@ public sealed class WeatherInfos
             ar.m_Positions.Clear();
             ar.m_PositionsMax.Clear();
             ar.m_PositionsMin.Clear();
+            ar.m_Pos.Clear();
             float pos = 0;
             maxY = Mathf.CeilToInt(maxY / 5F) * 5;
             float delta = maxY - minY;

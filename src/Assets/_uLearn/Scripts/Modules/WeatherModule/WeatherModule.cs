@@ -46,16 +46,18 @@ public class WeatherModule : MonoBehaviour, IModule
         var (lLongitude, lLatitude) = Conversion.Lambert93ToWGS84(pCoords);
         string lUrl = string.Format(CultureInfo.InvariantCulture, mUrl, lLatitude, lLongitude, pLang);
 
-        UnityWebRequest lRequest = UnityWebRequest.Get(lUrl);
-        lRequest.timeout = (int)ConfigurationManager.Timeout;
-        yield return lRequest.SendWebRequest();
-
-        if (lRequest.isHttpError || lRequest.isNetworkError)
+        using (UnityWebRequest lRequest = UnityWebRequest.Get(lUrl))
         {
-            Debug.LogError("Erreur lors du téléchargement de la météo " + lUrl + " : " + lRequest.error);
-            yield break;
+            lRequest.timeout = (int)ConfigurationManager.Timeout;
+            yield return lRequest.SendWebRequest();
+
+            if (lRequest.isHttpError || lRequest.isNetworkError)
+            {
+                Debug.LogError("Erreur lors du téléchargement de la météo " + lUrl + " : " + lRequest.error);
+                yield break;
+            }
+            WeatherInfos.Instance.UpdateWeather(JSON.Parse(lRequest.downloadHandler.text));
         }
-        WeatherInfos.Instance.UpdateWeather(JSON.Parse(lRequest.downloadHandler.text));
         WeatherUpdated?.Invoke(this, EventArgs.Empty);
     }
 

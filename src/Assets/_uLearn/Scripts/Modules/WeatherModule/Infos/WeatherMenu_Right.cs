@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,6 +9,7 @@ using UnityEngine.UI;
 public class WeatherMenu_Right : MonoBehaviour
 {
     bool isAnimating = false;
+    Coroutine updateCoroutine;
     Style WeatherStyle;
 
     Image QuickInfos_ArrowIcon;
@@ -91,7 +93,7 @@ public class WeatherMenu_Right : MonoBehaviour
     {
         transform.Find("Iceberg").GetComponent<Button>().onClick.AddListener(() => { OpenCloseWeatherPanel(); });
         Body.SetActive(false);
-        StartCoroutine(UpdateInfo());
+        updateCoroutine = StartCoroutine(UpdateInfo());
     }
 
     IEnumerator UpdateInfo()
@@ -113,7 +115,7 @@ public class WeatherMenu_Right : MonoBehaviour
             if (Body.activeSelf)
             {
                 Title.text = WeatherInfos.CurrentWeather.cityName;
-                TitleDate.text = DateTime.Now.ToString("dddd dd : HH:mm");
+                TitleDate.text = DateTime.Now.ToString("dddd dd : HH:mm", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
                 Description.text = WeatherInfos.CurrentWeather.GetClosestWeather(DateTime.Now).ToString();
 
                 //---
@@ -131,7 +133,7 @@ public class WeatherMenu_Right : MonoBehaviour
                 //---
                 DateTime _pDate = DateTime.Now.AddDays(1);
                 var pW = WeatherInfos.CurrentWeather.GetClosestWeather(_pDate);
-                Previsions_D1_day.text = _pDate.ToString("dddd");
+                Previsions_D1_day.text = _pDate.ToString("dddd", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
                 Previsions_D1_icon.sprite = WeatherInfos.GetIcon(pW);
                 if (Previsions_D1_icon.GetComponent<RotationLoader>() != null)
                 {
@@ -142,7 +144,7 @@ public class WeatherMenu_Right : MonoBehaviour
 
                 _pDate = DateTime.Now.AddDays(2);
                 pW = WeatherInfos.CurrentWeather.GetClosestWeather(_pDate);
-                Previsions_D2_day.text = _pDate.ToString("dddd");
+                Previsions_D2_day.text = _pDate.ToString("dddd", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
                 Previsions_D2_icon.sprite = WeatherInfos.GetIcon(pW);
                 if (Previsions_D2_icon.GetComponent<RotationLoader>() != null)
                 {
@@ -153,7 +155,7 @@ public class WeatherMenu_Right : MonoBehaviour
 
                 _pDate = DateTime.Now.AddDays(3);
                 pW = WeatherInfos.CurrentWeather.GetClosestWeather(_pDate);
-                Previsions_D3_day.text = _pDate.ToString("dddd");
+                Previsions_D3_day.text = _pDate.ToString("dddd", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
                 Previsions_D3_icon.sprite = WeatherInfos.GetIcon(pW);
                 if (Previsions_D3_icon.GetComponent<RotationLoader>() != null)
                 {
@@ -164,7 +166,7 @@ public class WeatherMenu_Right : MonoBehaviour
 
                 _pDate = DateTime.Now.AddDays(4);
                 pW = WeatherInfos.CurrentWeather.GetClosestWeather(_pDate);
-                Previsions_D4_day.text = _pDate.ToString("dddd");
+                Previsions_D4_day.text = _pDate.ToString("dddd", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
                 Previsions_D4_icon.sprite = WeatherInfos.GetIcon(pW);
                 if (Previsions_D4_icon.GetComponent<RotationLoader>() != null)
                 {
@@ -175,12 +177,12 @@ public class WeatherMenu_Right : MonoBehaviour
             }
             #endregion
             yield return new WaitForSeconds(60f);
-            StartCoroutine(UpdateInfo());
+            updateCoroutine = StartCoroutine(UpdateInfo());
         }
         else
         {
             yield return new WaitForSeconds(2f);
-            StartCoroutine(UpdateInfo());
+            updateCoroutine = StartCoroutine(UpdateInfo());
         }
     }
 
@@ -197,7 +199,8 @@ public class WeatherMenu_Right : MonoBehaviour
             else
             {
                 StartCoroutine(OnOpen());
-                StartCoroutine(UpdateInfo());
+                StopCoroutine(updateCoroutine);
+                updateCoroutine = StartCoroutine(UpdateInfo());
             }
         }
     }
