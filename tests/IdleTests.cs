@@ -35,10 +35,11 @@ public class IdleTests
         VideoPlayer lVideo = lCanvas.transform.Find("Background/DisplayVideo").GetComponent<VideoPlayer>();
         Assert.NotNull(lCanvas.transform.Find("Background/Touch").GetComponent<Image>().sprite);
 
-        // b for 3 s, the video to its end (5 s), a for 2 s, b again, the video again
+        // b for 3 s, the video to its end (5 s), a for 2 s, b again, the video again, in a render texture that replaces the first
         System.Func<int> lShown = () => lImage.gameObject.activeSelf ? lImage.sprite.texture.width : 0;
         Assert.True(StandIn.RunUntil(() => lShown() == 8, 15));
         Assert.True(StandIn.RunUntil(() => lVideo.isPlaying, 5));
+        RenderTexture lFirst = lVideo.targetTexture;
         float lVideoStart = Time.time;
         Assert.True(StandIn.RunUntil(() => lShown() == 4, 10));
         Assert.InRange(Time.time - lVideoStart, 4.9f, 5.1f);
@@ -51,6 +52,7 @@ public class IdleTests
         StandIn.Run(0.2f);
         Assert.Equal(0, lShown());
         Assert.True(lVideo.isPlaying);
+        Assert.True(lFirst == null && lVideo.targetTexture != null, "the first render texture is still there");
 
         // A tap anywhere closes it (MenuManager's timeout opens it again: MenuTests)
         StandIn.SetMouse(new Vector2(960, 540), true);

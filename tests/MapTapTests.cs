@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -69,11 +71,28 @@ public class MapTapTests
     }
 
     [Fact]
-    public void Tap_OpensNothing_OnANotSelectablePointOverTheTrack_AtAnIgnoredPosition_OrOverTheUI()
+    public void Tap_OpensNothing_OnANotSelectablePointOverTheTrack_NearATrackWithoutData_AtAnIgnoredPosition_OrOverTheUI()
     {
         // The point wins over the track under it, but it may not be selected
         Open("/map-lieux");
         Assert.Equal("/map-lieux", TapAt(OnScreen("map-prive")));
+
+        // A track without data, which MenuManager takes as selectable: nothing to open, and nothing thrown
+        MapObject lTrack = DataManager.GetInstance().GetNode("map-rando").MapObject;
+        TextWriter lConsole = Console.Out;
+        StringWriter lLog = new StringWriter();
+        lTrack.Data = null;
+        try
+        {
+            Console.SetOut(lLog);
+            Assert.Equal("/map-lieux", TapAt(Beside(new Vector2(1004000, 6539400), new Vector2(0, 1), 30)));
+        }
+        finally
+        {
+            Console.SetOut(lConsole);
+            lTrack.Data = DataManager.GetInstance().GetNode("map-rando");
+        }
+        Assert.DoesNotContain("Exception: ", lLog.ToString());
 
         // A UI drag asked to ignore this position
         Vector2 lPoi = OnScreen("map-poi");

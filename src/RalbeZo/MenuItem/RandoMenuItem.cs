@@ -94,7 +94,7 @@ public class RandoMenuItem : SimpleMenuItem, IMenu<RandoMenuItemStyle, RandoMenu
         }
 
         mAltBackground.sprite = pStyle.GetSprite(RandoMenuItemStyle.altBackground);
-        if (pData.ContentNode[RandoMenuItemData.Color.Value] != null)
+        if (pData.ContentNode[RandoMenuItemData.Color.Value] != null && Style.GetStyle(pData.ContentNode[RandoMenuItemData.Color.Value].Value) != null)
         {
             mAltBackground.color = Style.GetStyle(pData.ContentNode[RandoMenuItemData.Color.Value].Value).GetColor(RandoMenuItemStyle.altColor);
         }

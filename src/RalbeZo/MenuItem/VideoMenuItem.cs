@@ -41,6 +41,7 @@ public class VideoMenuItem : SimpleMenuItem, IMenu<VideoMenuItemStyle, VideoMenu
 {
     RawImage img;
     VideoPlayer player;
+    RenderTexture rt;
     public override void Init(DataNode pData, Transform pParent, Style pStyle)
     {
         CurrentData = pData;
@@ -50,7 +51,7 @@ public class VideoMenuItem : SimpleMenuItem, IMenu<VideoMenuItemStyle, VideoMenu
         img = GetComponentInChildren<RawImage>();
         player = GetComponentInChildren<VideoPlayer>();
         player.url = (MediaManager.GetInstance().GetVideo(CurrentData.ContentNode[VideoMenuItemData.Video.Value].Value));
-        RenderTexture rt = new RenderTexture(500, 282, 24);
+        rt = new RenderTexture(500, 282, 24);
         player.targetTexture = rt;
         img.texture = rt;
         Url = pData.Url;
@@ -62,5 +63,10 @@ public class VideoMenuItem : SimpleMenuItem, IMenu<VideoMenuItemStyle, VideoMenu
     }
     public override void Deselect(DataNode pData)
     {
+    }
+
+    void OnDestroy()
+    {
+        Destroy(rt);
     }
 }

@@ -35,6 +35,6 @@ class FontManager
 			info.UseShellExecute = true; // need to set for admin install
 			info.Verb = "runas"; // need to set for admin install
 
-			Process.Start(info);
+			Process.Start(info)?.Dispose();
 		}
 	}

@@ -178,6 +178,7 @@ public class MediaManager
             downloadCount--;
             downloadFinish++;
             UnityEngine.Debug.LogError("We have to manage case of url with parameters");
+            lrequest.Dispose();
             yield break;
         }
         yield return lrequest.SendWebRequest();
@@ -194,11 +195,13 @@ public class MediaManager
                 ConvertAndResizeImage(lPath, urlsToResize.Contains(url));
                 ManagePdf(lPath);
             }
-            catch
+            catch (Exception e)
             {
                 filesToDelete.Add(lPath);
+                UnityEngine.Debug.LogWarning("Issue when converting : " + lPath + "\nError : " + e.Message);
             }
         }
+        lrequest.Dispose();
 
         downloadCount--;
         downloadFinish++;

@@ -114,7 +114,7 @@ public abstract class MenuManager : MonoBehaviour
                     }
                 }
                 var lMapObj = lChosenOne as MapObject;
-                if (lMapObj != null && lMapObj.Data != null && lMapObj.Data.FunctionNode["selectable"] != null && !lMapObj.Data.FunctionNode["selectable"].AsBool)
+                if (lMapObj != null && (lMapObj.Data == null || (lMapObj.Data.FunctionNode["selectable"] != null && !lMapObj.Data.FunctionNode["selectable"].AsBool)))
                 {
                     return;
                 }

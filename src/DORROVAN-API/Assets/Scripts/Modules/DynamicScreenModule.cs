@@ -67,6 +67,7 @@ public class DynamicScreenModule : MonoBehaviour, IModule
 
         player = displayVideo.GetComponent<VideoPlayer>();
         player.prepareCompleted += Player_prepareCompleted;
+        player.errorReceived += Player_errorReceived;
 
         //get onglets
         for (int i = 0; i < lData.ContentNode[DynamicScreenModuleData.Images.Value].Count; i++)
@@ -214,13 +215,13 @@ public class DynamicScreenModule : MonoBehaviour, IModule
     private void SetVideo(string pVideo)
     {
         displayVideo.gameObject.SetActive(true);
+        Destroy(player.targetTexture);
         RenderTexture render = new RenderTexture((int)displayVideo.rectTransform.rect.width, (int)displayVideo.rectTransform.rect.height, 24);
         player.targetTexture = render;
         Debug.Log(pVideo);
         player.renderMode = VideoRenderMode.RenderTexture;
         player.url = "file://" + pVideo;
         player.Prepare();
-        player.errorReceived += Player_errorReceived;
         Debug.Log("Prepare");
         displayVideo.texture = render;
     }

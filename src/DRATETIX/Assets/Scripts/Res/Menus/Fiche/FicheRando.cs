@@ -38,7 +38,7 @@ public class FicheRando : MonoBehaviour,  IMenu<FicheRandoStyle, FicheRandoData>
 
         GetComponentInChildren<Image>().color = backgroundColor;
 
-        CoroutineObject.GetInstance().StartCoroutine(SetPhotoAndVideo());
+        StartCoroutine(SetPhotoAndVideo());
 
 
         DataNode track = pData;

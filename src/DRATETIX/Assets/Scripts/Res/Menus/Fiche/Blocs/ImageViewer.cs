@@ -11,6 +11,7 @@ public class ImageViewer : MonoBehaviour
     List<Texture2D> mImages;
     List<string> mVideos;
     int mIndex;
+    RenderTexture mRenderTexture;
 
     public void SetItems(List<Texture2D> pImages, List<string> pVideos, Style pStyle)
     {
@@ -19,9 +20,9 @@ public class ImageViewer : MonoBehaviour
 
         if (mVideos.Count > 0)
         {
-            RenderTexture lRt = new RenderTexture(500, 281, 24);
-            transform.Find("Video").GetComponent<VideoPlayer>().targetTexture = lRt;
-            transform.Find("Video").GetComponent<RawImage>().texture = lRt;
+            mRenderTexture = new RenderTexture(500, 281, 24);
+            transform.Find("Video").GetComponent<VideoPlayer>().targetTexture = mRenderTexture;
+            transform.Find("Video").GetComponent<RawImage>().texture = mRenderTexture;
         }
 
         bool lSeveral = mImages.Count + mVideos.Count > 1;
@@ -63,5 +64,10 @@ public class ImageViewer : MonoBehaviour
         {
             lImage.texture = mImages[pIndex];
         }
+    }
+
+    void OnDestroy()
+    {
+        Destroy(mRenderTexture);
     }
 }
