@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -29,14 +31,29 @@ public class ConfigurationTests
     public void Getters_ReadDecimalsLanguagesModulesAndCamLimits()
     {
         Assert.Equal("fr-FR", CultureInfo.CurrentCulture.Name);
-        WithConfig(@"{ ""nearPlane"": 0.5, ""farPlane"": ""2500.25"", ""povDistance"": 256, ""timeout"": 12.5,
+        WithConfig(@"{ ""nearPlane"": 0.5, ""farPlane"": ""2500.25"", ""snowGradientLength"": 0.75, ""snowHeightThreshold"": 1200.5, ""snowDarkness"": ""0.25"",
+            ""povDistance"": 256, ""timeout"": 12.5,
             ""languages"": [""fr"", ""en""], ""data_urls_en"": [""http://a/1.json"", ""http://a/2.json""],
             ""POIModule"": false, ""WeatherModule"": true, ""coord"": [1000128, 6543256], ""offset"": [680000, 6863000],
             ""camRotation"": ""45, 10, 0"", ""resolution"": ""1920, 1080"", ""office_mail"": ""office@example.org"",
             ""cam_limit"": [[[1000000, 6543000], [1000128, 6543256]]] }", () =>
         {
-            Assert.Equal(0.5f, ConfigurationManager.GetNearPlane());
-            Assert.Equal(2500.25f, ConfigurationManager.GetFarPlane());
+            // The same values on the kiosks' culture and on a dot-decimal one
+            CultureInfo lKiosk = Thread.CurrentThread.CurrentCulture;
+            foreach (string lCulture in new[] { "fr-FR", "en-US" })
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo(lCulture);
+                try
+                {
+                    Assert.Equal(0.5f, ConfigurationManager.GetNearPlane());
+                    Assert.Equal(2500.25f, ConfigurationManager.GetFarPlane());
+                    Assert.Equal(new float?[] { 0.75f, 1200.5f, 0.25f }, new[] { ConfigurationManager.GetSnowGradientLength(), ConfigurationManager.GetSnowHeightThreshold(), ConfigurationManager.GetSnowDarkness() });
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = lKiosk;
+                }
+            }
             Assert.Equal(2f, ConfigurationManager.GetPOVDist(), 4);
             Assert.Equal(12.5f, ConfigurationManager.Timeout);
             Assert.Equal(new[] { "fr", "en" }, ConfigurationManager.GetLanguages());
@@ -69,6 +86,7 @@ public class ConfigurationTests
             Assert.Equal(new Vector3(30, 0, 0), ConfigurationManager.GetInitialRotation());
             Assert.Equal(Vector2.zero, ConfigurationManager.GetScreenResolution());
             Assert.Null(ConfigurationManager.GetSnowDarkness());
+            Assert.Empty(ConfigurationManager.GetDataUrl("fr").Concat(ConfigurationManager.GetOpenCloseUrl()));
             Assert.Equal(SeasonEnum.SUMMER, ConfigurationManager.GetSaison());
         });
         WithConfig(@"{ ""ete_startdate"": ""31/12"", ""hiver_startdate"": ""01/01"", ""snowDarkness"": ""0.25"" }", () =>

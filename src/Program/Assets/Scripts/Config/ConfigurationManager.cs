@@ -2,6 +2,7 @@ using SimpleJSON;
 using System.IO;
 using UnityEngine;
 using System;
+using System.Globalization;
 
 using System.Collections.Generic;
 using System.Linq;
@@ -156,7 +157,7 @@ public class ConfigurationManager
     {
         List<string> urls = new List<string>();
 
-        var lUrlNode = GetValue("data_urls_" + language);
+        var lUrlNode = GetInstance().config["data_urls_" + language];
         for (int i = 0; i < lUrlNode.Count; i++)
         {
             urls.Add(lUrlNode[i].Value);
@@ -170,7 +171,7 @@ public class ConfigurationManager
     {
         List<string> urls = new List<string>();
 
-        var lUrlNode = mInstance.config["openclose_urls"];
+        var lUrlNode = GetInstance().config["openclose_urls"];
         for (int i = 0; i < lUrlNode.Count; i++)
         {
             urls.Add(lUrlNode[i].Value);
@@ -232,12 +233,12 @@ public class ConfigurationManager
 
     public static float GetFarPlane()
     {
-        return float.Parse(GetValue("farPlane").Value.Replace(".", ","));
+        return float.Parse(GetValue("farPlane").Value, CultureInfo.InvariantCulture);
     }
 
     public static float GetNearPlane()
     {
-        return float.Parse(GetValue("nearPlane").Value.Replace(".", ","));
+        return float.Parse(GetValue("nearPlane").Value, CultureInfo.InvariantCulture);
     }
 
 
@@ -253,7 +254,7 @@ public class ConfigurationManager
             return null;
         }
 
-        if (float.TryParse(lValue.Value.Replace(".", ","), out float lValueF))
+        if (float.TryParse(lValue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float lValueF))
             return lValueF;
         else
         {
@@ -275,7 +276,7 @@ public class ConfigurationManager
             return null;
         }
 
-        if (float.TryParse(lValue.Value.Replace(".", ","), out float lValueF))
+        if (float.TryParse(lValue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float lValueF))
             return lValueF;
         else
         {
@@ -296,7 +297,7 @@ public class ConfigurationManager
             return null;
         }
 
-        if (float.TryParse(lValue.Value.Replace(".", ","), out float lValueF))
+        if (float.TryParse(lValue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float lValueF))
             return lValueF;
         else
         {
