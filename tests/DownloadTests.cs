@@ -62,24 +62,32 @@ public class DownloadTests
     }
 
     [Fact]
-    public void DataDownloader_AFailingFrenchUrl_LeavesTheEnglishDataWrittenAndLoaded()
+    public void DataDownloader_AFailingUrl_LeavesTheLaterEnglishDataWrittenAndLoaded_OnANarrowScreen()
     {
         TestProgram.Start();
-        File.WriteAllText(Path.Combine(TestProgram.Www, "data-en.json"), @"{ ""menu"": [{ ""id"": ""dl-en"", ""name"": ""Downloads"" }] }");
+        // Two menus copy the same card of this second language
+        File.WriteAllText(Path.Combine(TestProgram.Www, "data-en.json"), @"{ ""menu"": [{ ""id"": ""dl-en"", ""name"": ""Downloads"", ""fiches"": [{ ""id"": ""en-card"", ""name"": ""Card"" }] },
+            { ""id"": ""en-a"", ""fiches"": [{ ""copy_id"": ""en-card"" }] }, { ""id"": ""en-b"", ""fiches"": [{ ""copy_id"": ""en-card"" }] }] }");
         JSONNode lConfig = JSON.Parse(File.ReadAllText(Path.Combine(TestProgram.StreamingAssets, "config", "config.json")));
         lConfig["languages"] = JSON.Parse(@"[""fr"", ""en""]");
         lConfig["data_urls_fr"] = JSON.Parse(@"[""" + TestProgram.ServerUrl + @"missing.json""]");
-        lConfig["data_urls_en"] = JSON.Parse(@"[""" + TestProgram.ServerUrl + @"data-en.json""]");
+        lConfig["data_urls_en"] = JSON.Parse(@"[""" + TestProgram.ServerUrl + @"missing.json"", """ + TestProgram.ServerUrl + @"data-en.json""]");
+        lConfig["resolution"] = "1280, 720";
         string lPath = Path.Combine(TestProgram.Root, "config-en.json");
         File.WriteAllText(lPath, lConfig.ToString());
         try
         {
             Assert.Contains(TestProgram.cLoaded, TestProgram.RunUntilLoaded(() => BaseApplication.GetInstance().SwitchApplication(lPath, ""), 120));
-            Assert.True(File.Exists(Path.Combine(TestProgram.StreamingAssets, "json-en", TestProgram.Today + "_data_0.json")));
+            Assert.True(File.Exists(Path.Combine(TestProgram.StreamingAssets, "json-en", TestProgram.Today + "_data_1.json")));
             Assert.Equal("Downloads", DataManager.GetInstance().GetNode("dl-en", "en")?.Name);
+            Assert.Equal("Card", DataManager.GetInstance().GetNode("/en-a/en-card_", "en")?.Name);
+            Assert.Contains(DataManager.GetInstance().GetNode("en-card_", "en"), DataManager.GetInstance().GetNode("en-b", "en").Children);
+            // The mail panel scaled to the screen's width
+            Assert.Equal(1280 / 1920f, TestProgram.Module<DownloadModule>().transform.localScale.x, 4);
         }
         finally
         {
+            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
             Assert.Contains(TestProgram.cLoaded, TestProgram.RunUntilLoaded(() => BaseApplication.GetInstance().SwitchApplication("", ""), 120));
         }
     }

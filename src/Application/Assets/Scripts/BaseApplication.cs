@@ -279,7 +279,7 @@ public abstract class BaseApplication : MonoBehaviour
 
     protected IEnumerator SetupDownloadModule(string pName)
     {
-        int ratio = UnityEngine.Screen.width / 1920;
+        float ratio = UnityEngine.Screen.width / 1920f;
 
         GameObject main = Instantiate(Resources.Load<GameObject>("DownloadModule"));
         main.transform.SetParent(MainCanvas.transform);

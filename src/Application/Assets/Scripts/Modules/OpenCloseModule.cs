@@ -21,10 +21,12 @@ public class OpenCloseModule : PlainModule
             if (lRequest.isHttpError || lRequest.isNetworkError)
             {
                 Debug.LogError("erreur lors du chargement des ouvertures/fermetures " + lUrl + " : " + lRequest.error);
+                lRequest.Dispose();
                 continue;
             }
 
             JSONNode lNode = JSON.Parse(lRequest.downloadHandler.text);
+            lRequest.Dispose();
             foreach (string lId in lNode.Keys)
             {
                 mOpenById[lId] = lNode[lId].AsBool;

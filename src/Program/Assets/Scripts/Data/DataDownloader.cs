@@ -90,10 +90,11 @@ public class DataDownloader
                 LoadingManager.SetInfo("Téléchargements des données (" + waiter.progress.ToString("00%") + ")");
                 yield return null;
             }
-            noError &= (!lWWW.isHttpError && !lWWW.isNetworkError);
+            bool lDownloaded = !lWWW.isHttpError && !lWWW.isNetworkError;
+            noError &= lDownloaded;
             string lFileName = System.DateTime.Now.ToString("yyyyMMdd") + "_data_" + lIdUrl + ".json";
 
-            if (noError)
+            if (lDownloaded)
             {
                 LoadingManager.SetInfo("Ecritures des fichiers");
                 yield return null;
@@ -108,6 +109,7 @@ public class DataDownloader
             {
                 Debug.LogError("erreur lors du chargement du fichier de données " + urls[lIdUrl] + " : " + lWWW.error);
             }
+            lWWW.Dispose();
         }
 
         LoadingManager.isDownloading = false;

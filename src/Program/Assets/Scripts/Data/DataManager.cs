@@ -62,7 +62,7 @@ public class DataManager
     {
         LoadingManager.SetInfo("Chargements des langues (" + language + ")");
         string lJSONsDirPath = Path.Combine(Application.streamingAssetsPath, "json-" + language);
-        foreach (var jsonPath in Directory.GetFiles(lJSONsDirPath))
+        foreach (var jsonPath in Directory.GetFiles(lJSONsDirPath, "*.json"))
         {
             Debug.Log("Load : " + jsonPath);
             yield return CoroutineObject.GetInstance().StartCoroutine(LoadFile(jsonPath, language));
@@ -108,7 +108,7 @@ public class DataManager
         string lNewURL = pUrl + "/" + lId;
         if (pData["copy_id"] != null)
         {
-            DataNode lNodeToDuplicate = this.GetNode(pData["copy_id"]);
+            DataNode lNodeToDuplicate = this.GetNode(pData["copy_id"], pLanguage);
             return this.DuplicateData(lNodeToDuplicate, pUrl, pLanguage);
         }
 
@@ -183,6 +183,10 @@ public class DataManager
     {
         string lId = pNodeToCopy.Id + "_";
         pUrl += "/" + lId;
+        if (mAllNodesById[pLanguage].ContainsKey(lId))
+        {
+            return mAllNodesById[pLanguage][lId];
+        }
 
         DataNode lData = new DataNode(lId, pUrl, pNodeToCopy.JSONNode, pNodeToCopy.Name);
         lData.MapObject = MapObject.CreateMapObject(lData.Behaviour.WorldNode, lData, lData.Behaviour.WorldStyle);
