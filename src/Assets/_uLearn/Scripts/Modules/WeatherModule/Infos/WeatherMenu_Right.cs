@@ -114,8 +114,9 @@ public class WeatherMenu_Right : MonoBehaviour
             #region Menu
             if (Body.activeSelf)
             {
+                CultureInfo lCulture = CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage);
                 Title.text = WeatherInfos.CurrentWeather.cityName;
-                TitleDate.text = DateTime.Now.ToString("dddd dd : HH:mm", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
+                TitleDate.text = DateTime.Now.ToString("dddd dd : HH:mm", lCulture);
                 Description.text = WeatherInfos.CurrentWeather.GetClosestWeather(DateTime.Now).ToString();
 
                 //---
@@ -133,7 +134,7 @@ public class WeatherMenu_Right : MonoBehaviour
                 //---
                 DateTime _pDate = DateTime.Now.AddDays(1);
                 var pW = WeatherInfos.CurrentWeather.GetClosestWeather(_pDate);
-                Previsions_D1_day.text = _pDate.ToString("dddd", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
+                Previsions_D1_day.text = _pDate.ToString("dddd", lCulture);
                 Previsions_D1_icon.sprite = WeatherInfos.GetIcon(pW);
                 if (Previsions_D1_icon.GetComponent<RotationLoader>() != null)
                 {
@@ -144,7 +145,7 @@ public class WeatherMenu_Right : MonoBehaviour
 
                 _pDate = DateTime.Now.AddDays(2);
                 pW = WeatherInfos.CurrentWeather.GetClosestWeather(_pDate);
-                Previsions_D2_day.text = _pDate.ToString("dddd", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
+                Previsions_D2_day.text = _pDate.ToString("dddd", lCulture);
                 Previsions_D2_icon.sprite = WeatherInfos.GetIcon(pW);
                 if (Previsions_D2_icon.GetComponent<RotationLoader>() != null)
                 {
@@ -155,7 +156,7 @@ public class WeatherMenu_Right : MonoBehaviour
 
                 _pDate = DateTime.Now.AddDays(3);
                 pW = WeatherInfos.CurrentWeather.GetClosestWeather(_pDate);
-                Previsions_D3_day.text = _pDate.ToString("dddd", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
+                Previsions_D3_day.text = _pDate.ToString("dddd", lCulture);
                 Previsions_D3_icon.sprite = WeatherInfos.GetIcon(pW);
                 if (Previsions_D3_icon.GetComponent<RotationLoader>() != null)
                 {
@@ -166,7 +167,7 @@ public class WeatherMenu_Right : MonoBehaviour
 
                 _pDate = DateTime.Now.AddDays(4);
                 pW = WeatherInfos.CurrentWeather.GetClosestWeather(_pDate);
-                Previsions_D4_day.text = _pDate.ToString("dddd", CultureInfo.GetCultureInfo(LanguageManager.CurrentLanguage));
+                Previsions_D4_day.text = _pDate.ToString("dddd", lCulture);
                 Previsions_D4_icon.sprite = WeatherInfos.GetIcon(pW);
                 if (Previsions_D4_icon.GetComponent<RotationLoader>() != null)
                 {
