@@ -188,7 +188,7 @@ namespace Terrain_AutoDDS
                             NodeStaticData data = new NodeStaticData();
 
                             uint secondFourBytes = (uint)(chunk >> 32);
-                            uint lodLevel = (uint)(secondFourBytes >> 24);
+                            uint lodLevel = secondFourBytes >> 24;
                             identStrBuilder.Clear();
                             indexFilterMask = 3; //Reset
                             for (int k = 0; k < lodLevel; k++)

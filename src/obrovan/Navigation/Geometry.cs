@@ -290,7 +290,7 @@ public static class Geometry
 
                 if ((start.x == end.x) && (start.z == end.z))
                 {
-                    Vector2 v2 = new Vector2((float)points[i].x - (float)start.x, (float)points[i].z - (float)start.z);
+                    Vector2 v2 = new Vector2(points[i].x - start.x, points[i].z - start.z);
 
                     dist = Vector2.Dot(v2, v2);
                 }

@@ -115,9 +115,7 @@ using UnityEngine;
 
         public static DDSInfo ReadDDSInfoFromFile(string path)
         {
-            byte[] ddsHeaderBytes = ReadDDSFileHeader(path);
-
-            return GetDDSInfoFromBytes(ddsHeaderBytes);
+            return GetDDSInfoFromBytes(ReadDDSFileHeader(path));
         }
 
         public static DDSInfoAndData GetDDSInfoAndDataFromBytes(byte[] ddsAllBytes)
@@ -136,8 +134,6 @@ using UnityEngine;
 
         public static DDSInfoAndData ReadDDSInfoAndDataFromFile(string path)
         {
-            byte[] ddsBytes = System.IO.File.ReadAllBytes(path);
-
-            return GetDDSInfoAndDataFromBytes(ddsBytes);
+            return GetDDSInfoAndDataFromBytes(System.IO.File.ReadAllBytes(path));
         }
     }

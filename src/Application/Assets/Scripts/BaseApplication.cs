@@ -224,15 +224,15 @@ public abstract class BaseApplication : MonoBehaviour
         CoordSystem = wObj.GetComponent<ICoordinatesSystem>();
         try
         {
-            ((IWorldManager)WorldMng).Setup(Style.GetStyle("WorldModule"));
+            WorldMng.Setup(Style.GetStyle("WorldModule"));
 
         }
         catch
         {
             LoadingManager.SetInfo("Une erreur est survenue au chargement du monde, vérifier la configuration.");
         }
-        ((IWorldManager)WorldMng).Activate();
-        while(!((IWorldManager)WorldMng).IsReady())
+        WorldMng.Activate();
+        while(!WorldMng.IsReady())
         {
             yield return null;
         }

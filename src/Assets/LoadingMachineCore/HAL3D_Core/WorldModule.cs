@@ -25,7 +25,7 @@ namespace Terrain_AutoDDS {
         private List<string> nodes;
         private HashSet<string> nodeset;
         private int displayedTilesNb;
-        private new WorldCacheManager cache;
+        private WorldCacheManager cache;
         private bool isWinter = false;
 
         public Material summerMat;
@@ -438,11 +438,11 @@ namespace Terrain_AutoDDS {
                 float? snowDarkness = ConfigurationManager.GetSnowDarkness();
                 
                 if (snowGradLength.HasValue)
-                    winterMat.SetFloat("_SnowGradientLength", (float) snowGradLength.Value);
+                    winterMat.SetFloat("_SnowGradientLength", snowGradLength.Value);
                 if (snowHeightThreshold.HasValue)
-                    winterMat.SetFloat("_SnowHeightThreshold", (float) snowHeightThreshold.Value);
+                    winterMat.SetFloat("_SnowHeightThreshold", snowHeightThreshold.Value);
                 if (snowDarkness.HasValue)
-                    winterMat.SetFloat("_SnowDarkness", (float) snowDarkness.Value);
+                    winterMat.SetFloat("_SnowDarkness", snowDarkness.Value);
             }
             else
             {
@@ -472,8 +472,7 @@ namespace Terrain_AutoDDS {
                 winterMat.SetVector("_TillingOffsetForest", config.m_ScaleOffset);
             }
 
-            TerrainBoundaries? tBoundaries = ReadTerrainBoundariesData(ConfigurationManager.boundariesFilePath);
-            SetLimits(tBoundaries);
+            SetLimits(ReadTerrainBoundariesData(ConfigurationManager.boundariesFilePath));
             StartCoroutine(cache.BuildStaticData());
 
             return WorldModuleState.CacheInitLaunched;
@@ -502,8 +501,7 @@ namespace Terrain_AutoDDS {
             {
                 Vector2 offset = ConfigurationManager.GetTerrainOffset();
 
-                Vector2 ttmntBoundsOffset = (offset - new Vector2(-2500.0f, 2500.0f) / Scale) * -1.0f;
-                Offset = ttmntBoundsOffset;
+                Offset = (offset - new Vector2(-2500.0f, 2500.0f) / Scale) * -1.0f;
 
                 Vector4 worldLimits = ConfigurationManager.GetTerrainLimits();
                 summerMat.SetVector("_Limits", worldLimits);
@@ -852,11 +850,9 @@ namespace Terrain_AutoDDS {
                     colliderBoundsSize.y * tileTr.localScale.y,
                     colliderBoundsSize.z * tileTr.localScale.z);
                 Vector3 hitPosToBoundsOrigin_objSpace = hit.point - tileTr.position + localScaledBoundsOrigin_objSpace * 0.5f;
-                Vector2 uvCoords = new Vector2(
+                return new Vector2(
                     hitPosToBoundsOrigin_objSpace.x / localScaledBoundsOrigin_objSpace.x,
                     hitPosToBoundsOrigin_objSpace.z / localScaledBoundsOrigin_objSpace.z);
-
-                return uvCoords;
             }
             return Vector2.zero;
         }
@@ -1112,9 +1108,9 @@ namespace Terrain_AutoDDS {
         public Vector3 GPSToWorld(GPSCoords gpsCoords)
         {
             Vector3 res = Vector3.zero;
-            res.x = (float)(gpsCoords.longitude + Offset.x);
-            res.y = (float)gpsCoords.altitude;
-            res.z = (float)(gpsCoords.latitude + Offset.y);
+            res.x = gpsCoords.longitude + Offset.x;
+            res.y = gpsCoords.altitude;
+            res.z = gpsCoords.latitude + Offset.y;
             return res * Scale;
         }
 
@@ -1219,8 +1215,7 @@ namespace Terrain_AutoDDS {
                 // Test march starting position
                 if (GetAltitudeFromGround(marchStart) < epsilon)
                 {
-                    RaymarchingResultStruct result = new RaymarchingResultStruct(tilesToRaymarch[i].tileGameObject, marchStart);
-                    return result;
+                    return new RaymarchingResultStruct(tilesToRaymarch[i].tileGameObject, marchStart);
                 }
                 else
                 {
@@ -1229,8 +1224,7 @@ namespace Terrain_AutoDDS {
                         Vector3 samplingPos = marchStart + marchNormalVect * m * marchStep;
                         if (GetAltitudeFromGround(samplingPos) < epsilon)
                         {
-                            RaymarchingResultStruct result = new RaymarchingResultStruct(tilesToRaymarch[i].tileGameObject, samplingPos + marchNormalVect * marchStep * -0.5f);
-                            return result;
+                            return new RaymarchingResultStruct(tilesToRaymarch[i].tileGameObject, samplingPos + marchNormalVect * marchStep * -0.5f);
 
                         }
 
@@ -1239,8 +1233,7 @@ namespace Terrain_AutoDDS {
             }
             if (tilesToRaymarch.Count > 0)
             {
-                RaymarchingResultStruct result = new RaymarchingResultStruct(tilesToRaymarch[tilesToRaymarch.Count - 1].tileGameObject, tilesToRaymarch[tilesToRaymarch.Count - 1].end);
-                return result;
+                return new RaymarchingResultStruct(tilesToRaymarch[tilesToRaymarch.Count - 1].tileGameObject, tilesToRaymarch[tilesToRaymarch.Count - 1].end);
             }
 
             return new RaymarchingResultStruct();
@@ -1315,8 +1308,7 @@ namespace Terrain_AutoDDS {
 
             if (result.tileGameObject != null)
             {
-                Vector3 hitPoint = result.point;
-                raymarchedCollision.position = hitPoint;
+                raymarchedCollision.position = result.point;
 
                 collisionPoint = result.point;
                 tile = result.tileGameObject;

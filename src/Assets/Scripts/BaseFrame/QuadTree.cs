@@ -122,8 +122,7 @@ public class QuadTree
 
         Vector3 center = new Vector3(translateX, translateZ, translateT);
         Vector3 realSize = new Vector3(size, rootAABB.size.y, size);
-        Bounds aabb = new Bounds(center, realSize);
-        return aabb;
+        return new Bounds(center, realSize);
     }
 
     #endregion

@@ -18,8 +18,7 @@ public abstract class MenuManager : MonoBehaviour
 
     void Start()
     {
-        GameObject trash = new GameObject("Trash");
-        Trash = trash.transform;
+        Trash = new GameObject("Trash").transform;
     }
 
     /// <summary>
@@ -42,9 +41,8 @@ public abstract class MenuManager : MonoBehaviour
     {
         if (Utils.IsPointerOverUIObject())
             return;
-        Vector2 position = pPosition;
 
-        Ray r = BaseApplication.GetInstance().CameraMgr.ScreenPointToRay(position);
+        Ray r = BaseApplication.GetInstance().CameraMgr.ScreenPointToRay(pPosition);
         r.origin += -r.direction * 10;
         RaycastHit[] hits = Physics.RaycastAll(r);
 
@@ -86,8 +84,7 @@ public abstract class MenuManager : MonoBehaviour
                 if (lCanSelectTrack && lDistanceTracks.Count > 0)
                 {
                     Vector3 lPoint;
-                    var WorldMng = BaseApplication.GetInstance().WorldMng;
-                    WorldMng.RaycastOnTerrain(r, out lPoint);
+                    BaseApplication.GetInstance().WorldMng.RaycastOnTerrain(r, out lPoint);
 
                     float lMinDistance = float.MaxValue, lDistance;
                     Vector3 lPointOnTrack = Vector3.zero;
@@ -113,14 +110,12 @@ public abstract class MenuManager : MonoBehaviour
                         return;
                     }
                 }
-                var lMapObj = lChosenOne as MapObject;
-                if (lMapObj != null && (lMapObj.Data == null || (lMapObj.Data.FunctionNode["selectable"] != null && !lMapObj.Data.FunctionNode["selectable"].AsBool)))
+                if (lChosenOne != null && (lChosenOne.Data == null || (lChosenOne.Data.FunctionNode["selectable"] != null && !lChosenOne.Data.FunctionNode["selectable"].AsBool)))
                 {
                     return;
                 }
 
-                var lIdent = lChosenOne.Data.Url;
-                BaseApplication.GetInstance().MenuMgr.NavigateTo(lIdent);
+                BaseApplication.GetInstance().MenuMgr.NavigateTo(lChosenOne.Data.Url);
 
             }
             else

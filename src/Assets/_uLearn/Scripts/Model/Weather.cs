@@ -44,11 +44,9 @@ public sealed class WeatherInfos
             for (int i = 0; i < weatherlist.Count; i++)
             {
                 int date = weatherlist[i]["dt"].AsInt;
-                DateTime time;
                 DateTime dateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
                 dateTime = dateTime.AddSeconds(date);
-                time = dateTime.ToLocalTime();
-                newWeathers.Add(CreateWeather(time, weatherlist[i]));
+                newWeathers.Add(CreateWeather(dateTime.ToLocalTime(), weatherlist[i]));
             }
             CurrentWeather.weathers = newWeathers;
             if (Weathers.ContainsKey(CurrentWeather.cityName))
@@ -242,10 +240,8 @@ public sealed class WeatherInfos
         var rect = image.GetPixelAdjustedRect();
         material.SetVector("_ImageTexelSize", new Vector4(1.0f / rect.width, 1.0f / rect.height, rect.width, rect.height));
         // find min/max
-        var (pMinTemp, pMaxTemp) = GetMinimumMaximumTemp(pInfo);
+        var (minTemp, maxTemp) = GetMinimumMaximumTemp(pInfo);
         float pLong = (float)(pInfo[pInfo.Count - 1].Date - pInfo[0].Date).TotalHours;
-        float minTemp = pMinTemp;
-        float maxTemp = pMaxTemp;
         float extendY;
         float minY;
         float maxY;
