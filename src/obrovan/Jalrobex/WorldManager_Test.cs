@@ -208,7 +208,7 @@ public class WorldManager_Test : MonoBehaviour, IWorldManager, ICoordinatesSyste
             return new List<string>();
         }
 
-        public void RefreshZoneBuffer(int[] pDataBuffer, float[] pHeadersBuffer)
+        public void RefreshZoneBuffer(int[] pHeaderBuffer, float[] pDataBuffer)
         {
 
         }

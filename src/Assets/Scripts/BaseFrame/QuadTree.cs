@@ -90,8 +90,8 @@ public class QuadTree
         float rootSize = rootAABB.size.x;
         float size = rootSize / Mathf.Pow(2, ident.Length - 1);
         float translateX = rootAABB.center.x;
-        float translateZ = rootAABB.center.y;
-        float translateT = rootAABB.center.z;
+        float translateY = rootAABB.center.y;
+        float translateZ = rootAABB.center.z;
 
         for (int i = 1; i < ident.Length; i++)
         {
@@ -101,26 +101,26 @@ public class QuadTree
             if (iNode == '0')
             {
                 translateX -= half;
-                translateT += half;
+                translateZ += half;
             }
             else if (iNode == '1')
             {
                 translateX -= half;
-                translateT -= half;
+                translateZ -= half;
             }
             else if (iNode == '2')
             {
                 translateX += half;
-                translateT += half;
+                translateZ += half;
             }
             else
             {
                 translateX += half;
-                translateT -= half;
+                translateZ -= half;
             }
         }
 
-        Vector3 center = new Vector3(translateX, translateZ, translateT);
+        Vector3 center = new Vector3(translateX, translateY, translateZ);
         Vector3 realSize = new Vector3(size, rootAABB.size.y, size);
         return new Bounds(center, realSize);
     }

@@ -21,14 +21,14 @@ public class Conversion
         double L0 = 2 * Math.Atan(Math.Exp(latIso)) - M_PI_2;
         double L1 = 2 * Math.Atan(Math.Pow((1 + E_WGS84 * Math.Sin(L0)) / (1 - E_WGS84 * Math.Sin(L0)), E2) * Math.Exp(latIso)) - M_PI_2;
 
-        double III = Math.Abs(L1 - L0);
+        double delta = Math.Abs(L1 - L0);
 
-        while (III > DEFAULT_EPS)
+        while (delta > DEFAULT_EPS)
         {
             L0 = L1;
             L1 = 2 * Math.Atan(Math.Pow((1 + E_WGS84 * Math.Sin(L0)) / (1 - E_WGS84 * Math.Sin(L0)), E2) * Math.Exp(latIso)) - M_PI_2;
 
-            III = Math.Abs(L1 - L0);
+            delta = Math.Abs(L1 - L0);
         }
         return L1;
 

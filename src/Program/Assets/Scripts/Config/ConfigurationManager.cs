@@ -84,40 +84,40 @@ public class ConfigurationManager
 
                 for (int i = 0; i < lFileContent.Length; i++)
                 {
-                    string[] lObj = lFileContent[i].Trim().Split(new char[] { '=' });
+                    string[] lKeyValue = lFileContent[i].Trim().Split(new char[] { '=' });
 
-                    if (lObj.Length == 2)
+                    if (lKeyValue.Length == 2)
                     {
-                        switch (lObj[0].Trim())
+                        switch (lKeyValue[0].Trim())
                         {
                             case "mnt_data_path":
-                                mntDataPath = Path.GetFullPath(lObj[1].Trim());
+                                mntDataPath = Path.GetFullPath(lKeyValue[1].Trim());
                                 break;
                             case "rgb_data_path":
-                                rgbDataPath = Path.GetFullPath(lObj[1].Trim());
+                                rgbDataPath = Path.GetFullPath(lKeyValue[1].Trim());
                                 break;
                             case "mnt_nodata_file_path":
-                                mntNodataFilePath = Path.GetFullPath(lObj[1].Trim());
+                                mntNodataFilePath = Path.GetFullPath(lKeyValue[1].Trim());
                                 break;
                             case "rgb_nodata_file_path":
-                                rgbNodataFilePath = Path.GetFullPath(lObj[1].Trim());
+                                rgbNodataFilePath = Path.GetFullPath(lKeyValue[1].Trim());
                                 break;
                             case "minmax_file_path":
-                                minmaxfilepath = Path.GetFullPath(lObj[1].Trim());
+                                minmaxfilepath = Path.GetFullPath(lKeyValue[1].Trim());
                                 break;
                             case "boundaries_file_path":
-                                if (string.IsNullOrEmpty(lObj[1].Trim()))
+                                if (string.IsNullOrEmpty(lKeyValue[1].Trim()))
                                     continue;
-                                boundariesFilePath = Path.GetFullPath(lObj[1].Trim());
+                                boundariesFilePath = Path.GetFullPath(lKeyValue[1].Trim());
                                 break;
                             case "forestFilePath":
-                                forestFilePath = Path.GetFullPath(lObj[1].Trim());
+                                forestFilePath = Path.GetFullPath(lKeyValue[1].Trim());
                                 break;
                             case "forestConfigPath":
-                                forestConfigPath = Path.GetFullPath(lObj[1].Trim());
+                                forestConfigPath = Path.GetFullPath(lKeyValue[1].Trim());
                                 break;
                             case "detail":
-                                if (int.TryParse(lObj[1].Trim(), out int detailValue))
+                                if (int.TryParse(lKeyValue[1].Trim(), out int detailValue))
                                 {
                                     maxTileNbrToLoadPerFrame = detailValue;
                                 }
