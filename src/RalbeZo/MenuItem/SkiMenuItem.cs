@@ -73,9 +73,9 @@ public class SkiMenuItem : SimpleMenuItem, IMenu<SkiMenuItemStyle, SkiMenuItemDa
         {
             Image img = transform.Find("OpenClose").GetComponent<Image>();
             img.sprite = pStyle.GetSprite(SkiMenuItemStyle.OpenCloseImage);
-            bool r;
-            img.gameObject.SetActive(openCloseModule.GetInfoIfExists(pData.ContentNode[SkiMenuItemData.OpenCloseId.Value].Value, out r));
-            if (r)
+            bool open;
+            img.gameObject.SetActive(openCloseModule.GetInfoIfExists(pData.ContentNode[SkiMenuItemData.OpenCloseId.Value].Value, out open));
+            if (open)
             {
                 img.color = Color.green;
             }

@@ -22,7 +22,7 @@ public class JalrobexMenuStyle : InfosEnum
 
         public static JalrobexMenuStyle HomeBackgroundColor = new JalrobexMenuStyle("JalrobexMenu_homBgColor", InfosType.Color, "Couleur de fond de la page d'accueil");
         public static JalrobexMenuStyle ButtonsBackgroundColor = new JalrobexMenuStyle("JalrobexMenu_ButtonsBgColor", InfosType.Color, "Couleur de fond des boutons accueil et retoure");
-        public static JalrobexMenuStyle TextButtonsBackgroundColor = new JalrobexMenuStyle("JalrobexMenu_ButtonsTxtColor", InfosType.Color, "Couleur de text des boutons accueil et retoure");
+        public static JalrobexMenuStyle TextButtonsColor = new JalrobexMenuStyle("JalrobexMenu_ButtonsTxtColor", InfosType.Color, "Couleur de text des boutons accueil et retoure");
         public static JalrobexMenuStyle header = new JalrobexMenuStyle("JalrobexMenu_header", InfosType.Image, "Image d'en tête présente sur tous les menus de navigation");
         public static JalrobexMenuStyle headerHeight = new JalrobexMenuStyle("JalrobexMenu_headerHeight", InfosType.Integer, "Hauteur du header, en pixel");
         public static JalrobexMenuStyle logo = new JalrobexMenuStyle("JalrobexMenu_logo", InfosType.Image, "Image affichée sur la page d'accueil");

@@ -129,12 +129,12 @@ public abstract class MenuManager : MonoBehaviour
     {
         Vector3 lPoint;
         GameObject lZoneObject;
-        ZoneModule lGlobalSigths;
-        if (BaseApplication.GetInstance().WorldMng.RaycastOnTerrain(pRay, out lPoint, out lZoneObject) && BaseApplication.GetModule(out lGlobalSigths))
+        ZoneModule lZoneModule;
+        if (BaseApplication.GetInstance().WorldMng.RaycastOnTerrain(pRay, out lPoint, out lZoneObject) && BaseApplication.GetModule(out lZoneModule))
         {
             if (lZoneObject != null)
             {
-                var lZoneNode = lGlobalSigths.GetHorizontallyNearestZoneFromWorldPoint(lPoint, lZoneObject.name);
+                var lZoneNode = lZoneModule.GetHorizontallyNearestZoneFromWorldPoint(lPoint, lZoneObject.name);
 
                 if (lZoneNode.Length > 0)
                 {
