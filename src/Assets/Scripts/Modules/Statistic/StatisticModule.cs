@@ -62,11 +62,11 @@ public class StatisticModule : MonoBehaviour, IModule
             nid = dn.Id;
             drupalId =(string) dn.ContentNode["id"];
         }
-        string file = DateTime.Now.ToString("yyyy/MM/dd-HH:mm:ss") + ";" + nid + ";" + drupalId + ";" + url + ";"+actionTypeIdentifier+";"+ distantName ;
+        string line = DateTime.Now.ToString("yyyy/MM/dd-HH:mm:ss") + ";" + nid + ";" + drupalId + ";" + url + ";"+actionTypeIdentifier+";"+ distantName ;
 
         using (StreamWriter sw = new StreamWriter(GetFilePath(), true))
         {
-            sw.WriteLine(file);
+            sw.WriteLine(line);
         }
     }
 

@@ -309,33 +309,33 @@ public class SimulationModule : MonoBehaviour, IModule
         txt_speed.text = "x " + speedFactor;
         cam.SetFollowSpeed((int)speedFactor);
 
-		var aratio = BaseApplication.GetInstance().CoordSystem.Scale;
-		lookAtDistance = 10 * aratio;
+		var scale = BaseApplication.GetInstance().CoordSystem.Scale;
+		lookAtDistance = 10 * scale;
         switch ((int)speedFactor)
         {
             case 1:
-                viewDistance = 300 * aratio;
-				lookAtDistance = 15 * aratio;
+                viewDistance = 300 * scale;
+				lookAtDistance = 15 * scale;
                 cam.smoothFactor = 0.5f;
                 break;
             case 2:
-                viewDistance = 400 * aratio;
-				lookAtDistance = 20 * aratio;
+                viewDistance = 400 * scale;
+				lookAtDistance = 20 * scale;
                 cam.smoothFactor = 0.55f;
                 break;
             case 4:
-                viewDistance = 500 * aratio;
-				lookAtDistance = 30 * aratio;
+                viewDistance = 500 * scale;
+				lookAtDistance = 30 * scale;
                 cam.smoothFactor = 0.6f;
                 break;
             case 8:
-                viewDistance = 800 * aratio;
-				lookAtDistance = 60 * aratio;
+                viewDistance = 800 * scale;
+				lookAtDistance = 60 * scale;
                 cam.smoothFactor = 0.75f;
                 break;
             case 16:
-                viewDistance = 1400 * aratio;
-				lookAtDistance = 120 * aratio;
+                viewDistance = 1400 * scale;
+				lookAtDistance = 120 * scale;
                 cam.smoothFactor = 1.1f;
                 break;
         }
@@ -355,15 +355,15 @@ public class SimulationModule : MonoBehaviour, IModule
 		{
 			return;
 		}
-		Vector3 wUp;
+		Vector3 wForward;
         if((!paused || force))
 		{
-			walker.position = mTrackUse.GetPosOnTrack(animationFrac, out wUp);
+			walker.position = mTrackUse.GetPosOnTrack(animationFrac, out wForward);
 			var savedRot = walker.rotation;
-			walker.LookAt(walker.position + wUp);
+			walker.LookAt(walker.position + wForward);
             walker.rotation = Quaternion.Lerp(savedRot, walker.rotation, 0.3f);
             var delayedProgress = animationFrac + speedInMeterPerSecond * 240f * (1f/mTrackUse.TotalLength) * Time.smoothDeltaTime;
-            walker_camera.position = mTrackUse.GetPosOnTrack(delayedProgress, out wUp);
+            walker_camera.position = mTrackUse.GetPosOnTrack(delayedProgress, out wForward);
 
             if (lSavePosition == Vector3.zero)
             {
@@ -384,7 +384,7 @@ public class SimulationModule : MonoBehaviour, IModule
         }
         else
         {
-			walker.position = mTrackUse.GetPosOnTrack(animationFrac, out wUp);
+			walker.position = mTrackUse.GetPosOnTrack(animationFrac, out wForward);
             walker_camera.position = walker.position;
             cam.follow_LookPosition = walker.position;
         }
@@ -397,15 +397,15 @@ public class SimulationModule : MonoBehaviour, IModule
 
     private void MoveWalker_Selection()
     {
-	    Vector3 wUp;
+	    Vector3 wForward;
         if(!paused)
         {
-            walker.position = mTrackUse.GetPosOnTrack(animationFrac, out wUp);
+            walker.position = mTrackUse.GetPosOnTrack(animationFrac, out wForward);
             var savedRot = walker.rotation;
-            walker.LookAt(walker.position + wUp);
+            walker.LookAt(walker.position + wForward);
             walker.rotation = Quaternion.Lerp(savedRot, walker.rotation, 0.1f);
             var delayedProgress = animationFrac + speedInMeterPerSecond * 240f * (1f/mTrackUse.TotalLength) * Time.smoothDeltaTime;
-            walker_camera.position = mTrackUse.GetPosOnTrack(delayedProgress, out wUp);
+            walker_camera.position = mTrackUse.GetPosOnTrack(delayedProgress, out wForward);
 
             if (lSavePosition == Vector3.zero)
             {
@@ -427,7 +427,7 @@ public class SimulationModule : MonoBehaviour, IModule
         }
         else if(isPlaying)
         {
-            walker.position = mTrackUse.GetPosOnTrack(animationFrac, out wUp);
+            walker.position = mTrackUse.GetPosOnTrack(animationFrac, out wForward);
             walker_camera.position = walker.position;
             cam.follow_LookPosition = walker.position;
         }

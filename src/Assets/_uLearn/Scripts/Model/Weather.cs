@@ -58,43 +58,43 @@ public sealed class WeatherInfos
     Weather CreateWeather(DateTime pDate, SimpleJSON.JSONNode weatherlist)
     {
         Weather returnW = new Weather(pDate);
-        var node1 = weatherlist["main"];
-        if (node1 != null)
+        var mainNode = weatherlist["main"];
+        if (mainNode != null)
         {
-            returnW.temp = node1["temp"].AsFloat;
-            returnW.feels_like = node1["feels_like"].AsFloat;
-            returnW.temp_min = node1["temp_min"].AsFloat;
-            returnW.temp_max = node1["temp_max"].AsFloat;
-            returnW.humidity = node1["humidity"].AsFloat;
-            returnW.grnd_level = node1["grnd_level"].AsFloat;
+            returnW.temp = mainNode["temp"].AsFloat;
+            returnW.feels_like = mainNode["feels_like"].AsFloat;
+            returnW.temp_min = mainNode["temp_min"].AsFloat;
+            returnW.temp_max = mainNode["temp_max"].AsFloat;
+            returnW.humidity = mainNode["humidity"].AsFloat;
+            returnW.grnd_level = mainNode["grnd_level"].AsFloat;
         }
-        var node2 = weatherlist["weather"][0];
-        if (node2 != null)
+        var conditionNode = weatherlist["weather"][0];
+        if (conditionNode != null)
         {
-            returnW.main = node2["main"].Value;
-            returnW.description = node2["description"].Value;
-            returnW.icon = node2["icon"].Value;
+            returnW.main = conditionNode["main"].Value;
+            returnW.description = conditionNode["description"].Value;
+            returnW.icon = conditionNode["icon"].Value;
         }
-        var node3 = weatherlist["clouds"];
-        if (node3 != null)
+        var cloudsNode = weatherlist["clouds"];
+        if (cloudsNode != null)
         {
-            returnW.cloud_density = node3["all"].AsFloat;
+            returnW.cloud_density = cloudsNode["all"].AsFloat;
         }
-        var node4 = weatherlist["wind"];
-        if (node4 != null)
+        var windNode = weatherlist["wind"];
+        if (windNode != null)
         {
-            returnW.wind_speed = node4["speed"].AsFloat;
-            returnW.wind_deg = node4["deg"].AsFloat;
+            returnW.wind_speed = windNode["speed"].AsFloat;
+            returnW.wind_deg = windNode["deg"].AsFloat;
         }
-        var node5 = weatherlist["rain"];
-        if (node5 != null)
+        var rainNode = weatherlist["rain"];
+        if (rainNode != null)
         {
-            returnW.rain_volume = node5["3h"].AsFloat;
+            returnW.rain_volume = rainNode["3h"].AsFloat;
         }
-        var node6 = weatherlist["snow"];
-        if (node6 != null)
+        var snowNode = weatherlist["snow"];
+        if (snowNode != null)
         {
-            returnW.snow_volume = node6["3h"].AsFloat;
+            returnW.snow_volume = snowNode["3h"].AsFloat;
         }
         return returnW;
     }
@@ -199,9 +199,9 @@ public sealed class WeatherInfos
 
     public void CreateWeatherGraph(GameObject ProfilMeteo, Color curveColor, Sprite markupChart, Color markupColor, List<Weather> pInfo = null)
     {
-        var ar = ProfilMeteo.GetComponent<Weather_ShaderChart>();
-        if (ar == null)
-            ar = ProfilMeteo.AddComponent<Weather_ShaderChart>();
+        var chart = ProfilMeteo.GetComponent<Weather_ShaderChart>();
+        if (chart == null)
+            chart = ProfilMeteo.AddComponent<Weather_ShaderChart>();
         //--------------------------------------
         if (pInfo == null)
         {
@@ -217,22 +217,22 @@ public sealed class WeatherInfos
         int newSegmentY = 5;
 
 
-        Material material = ar.m_Material != null ? ar.m_Material : new Material(Shader.Find("Unlit/Weather_ShaderChart"));
-        ar.m_Material = material;
-        ar.m_LineType = Weather_ShaderChart.LineType.CubicSpline;
-        ar.m_DrawLineType = Weather_ShaderChart.DrawLineType.DrawLine1;
-        ar.m_UseTransparency = true;
-        ar.m_XRes = 2048;
-        ar.m_YRes = 2048;
-        ar.m_TextDeltaX = 0.12f;
-        ar.m_TextDeltaY = 0.11f;
-        ar.markersLabelsFontSize = 14;
-        ar.m_RotX = 0;
-        ar.m_RenderingZone = ProfilMeteo.GetComponent<RectTransform>();
+        Material material = chart.m_Material != null ? chart.m_Material : new Material(Shader.Find("Unlit/Weather_ShaderChart"));
+        chart.m_Material = material;
+        chart.m_LineType = Weather_ShaderChart.LineType.CubicSpline;
+        chart.m_DrawLineType = Weather_ShaderChart.DrawLineType.DrawLine1;
+        chart.m_UseTransparency = true;
+        chart.m_XRes = 2048;
+        chart.m_YRes = 2048;
+        chart.m_TextDeltaX = 0.12f;
+        chart.m_TextDeltaY = 0.11f;
+        chart.markersLabelsFontSize = 14;
+        chart.m_RotX = 0;
+        chart.m_RenderingZone = ProfilMeteo.GetComponent<RectTransform>();
 
 
 
-        ar.m_UseCurveReduction = false;
+        chart.m_UseCurveReduction = false;
         material.SetColor("_CurveColor", curveColor);
 
 
@@ -264,41 +264,41 @@ public sealed class WeatherInfos
         }
 
 
-        if (ar)
+        if (chart)
         {
             // set the material
             //-----------------------------------------
-            if (image.material != ar.m_Material)
-                image.material = ar.m_Material;
+            if (image.material != chart.m_Material)
+                image.material = chart.m_Material;
 
             //-----------------------------------------
-            // generate the graph, in ar space
-            ar.m_Positions.Clear();
-            ar.m_PositionsMax.Clear();
-            ar.m_PositionsMin.Clear();
-            ar.m_Pos.Clear();
+            // generate the graph, in chart space
+            chart.m_Positions.Clear();
+            chart.m_PositionsMax.Clear();
+            chart.m_PositionsMin.Clear();
+            chart.m_Pos.Clear();
             float pos = 0;
             maxY = Mathf.CeilToInt(maxY / 5F) * 5;
             float delta = maxY - minY;
-            ar.m_Positions.Add(new Vector2(0, (((int)(pInfo[0].temp + 0.5f)) - minY) / delta));
-            ar.m_PositionsMax.Add(new Vector2(0, (((int)(pInfo[0].temp_max + 0.5f)) - minY) / delta));
-            ar.m_PositionsMin.Add(new Vector2(0, (((int)(pInfo[0].temp_min + 0.5f)) - minY) / delta));
+            chart.m_Positions.Add(new Vector2(0, (((int)(pInfo[0].temp + 0.5f)) - minY) / delta));
+            chart.m_PositionsMax.Add(new Vector2(0, (((int)(pInfo[0].temp_max + 0.5f)) - minY) / delta));
+            chart.m_PositionsMin.Add(new Vector2(0, (((int)(pInfo[0].temp_min + 0.5f)) - minY) / delta));
             for (int i = 1; i < pInfo.Count; i++)
             {
                 pos += (float)(pInfo[i].Date - pInfo[i - 1].Date).TotalHours / pLong;
-                ar.m_Positions.Add(new Vector2(pos, (((int)(pInfo[i].temp + 0.5f)) - minY) / delta));
-                ar.m_PositionsMax.Add(new Vector2(pos, (((int)(pInfo[i].temp_max + 0.5f)) - minY) / delta));
-                ar.m_PositionsMin.Add(new Vector2(pos, (((int)(pInfo[i].temp_min + 0.5f)) - minY) / delta));
-                ar.m_Pos.Add(pos);
+                chart.m_Positions.Add(new Vector2(pos, (((int)(pInfo[i].temp + 0.5f)) - minY) / delta));
+                chart.m_PositionsMax.Add(new Vector2(pos, (((int)(pInfo[i].temp_max + 0.5f)) - minY) / delta));
+                chart.m_PositionsMin.Add(new Vector2(pos, (((int)(pInfo[i].temp_min + 0.5f)) - minY) / delta));
+                chart.m_Pos.Add(pos);
             }
-            ar.SetAmplitud(pInfo[0].Date.Hour, pInfo[0].Date.Hour + pLong, minY, maxY, newSegmentX, newSegmentY);
+            chart.SetAmplitud(pInfo[0].Date.Hour, pInfo[0].Date.Hour + pLong, minY, maxY, newSegmentX, newSegmentY);
             //set the graph captions
-            ar.DrawCaptions("h", "°");
+            chart.DrawCaptions("h", "°");
         }
         // create the overall texture in advance
-        if (ar)
+        if (chart)
         {
-            ar.CreateTexture(
+            chart.CreateTexture(
                 markupChart,
                 markupColor
             );

@@ -65,15 +65,15 @@ public class FicheRando : MonoBehaviour,  IMenu<FicheRandoStyle, FicheRandoData>
 
 
         //FirstLine
-        RectTransform rt1;
-        rt1 = transform.Find("FirstLine").GetComponent<RectTransform>();
-        SetBalisage(rt1, pStyle);
+        RectTransform firstLine;
+        firstLine = transform.Find("FirstLine").GetComponent<RectTransform>();
+        SetBalisage(firstLine, pStyle);
         SetTitleAndDescription(textColor, pStyle);
-        SetDifficulty(rt1, pStyle);
-        SetTypeCyclo(rt1, pStyle);
+        SetDifficulty(firstLine, pStyle);
+        SetTypeCyclo(firstLine, pStyle);
 
         SetInfoBloc(blocTitleColor, pStyle);
-        SetTrajet(rt1,pStyle);
+        SetTrajet(firstLine,pStyle);
 
         SetTitleAndTextBloc("Infos/TitleAndTextBloc_Departure", FicheRandoData.Departure.Value, LanguageManager.GetValue("FicheRando_StartPoint"), pStyle.GetColor(FicheBaseStyle.FicheTextColor));
         SetTitleAndTextBloc("Infos/TitleAndTextBloc_City", FicheRandoData.City.Value, LanguageManager.GetValue("FicheRando_City"), pStyle.GetColor(FicheBaseStyle.FicheTextColor));
@@ -228,15 +228,15 @@ public class FicheRando : MonoBehaviour,  IMenu<FicheRandoStyle, FicheRandoData>
 
     private void SetTitleAndTextBloc(string transformPath, string contentNodeName, string title, Color pTitleColor)
     {
-        TitleAndTextBloc departure;
-        departure = transform.Find(transformPath).GetComponent<TitleAndTextBloc>();
+        TitleAndTextBloc bloc;
+        bloc = transform.Find(transformPath).GetComponent<TitleAndTextBloc>();
         if (CurrentData.ContentNode[contentNodeName] != null)
         {
-            departure.SetInfos(title, CurrentData.ContentNode[contentNodeName].Value, pTitleColor);
+            bloc.SetInfos(title, CurrentData.ContentNode[contentNodeName].Value, pTitleColor);
         }
         else
         {
-            departure.gameObject.SetActive(false);
+            bloc.gameObject.SetActive(false);
         }
     }
 
