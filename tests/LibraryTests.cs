@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The first commit's library code: Lambert 93 conversion, geometry, quadtree, DDS headers.
+/// The library code: Lambert 93 conversion, geometry, quadtree, DDS headers.
 /// </summary>
 public class LibraryTests
 {

@@ -36,7 +36,6 @@ public class PlainModule : MonoBehaviour, IModule
     }
 }
 
-// The first commit names these modules and says no more of them.
 public class Object3DModule : PlainModule { }
 public class LandmarkModule : PlainModule { }
 public class POVModule : PlainModule { }
