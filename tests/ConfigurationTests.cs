@@ -31,14 +31,14 @@ public class ConfigurationTests
     public void Getters_ReadDecimalsLanguagesModulesAndCamLimits()
     {
         Assert.Equal("fr-FR", CultureInfo.CurrentCulture.Name);
-        WithConfig(@"{ ""nearPlane"": 0.5, ""farPlane"": ""2500.25"", ""snowGradientLength"": 0.75, ""snowHeightThreshold"": 1200.5, ""snowDarkness"": ""0.25"",
+        WithConfig(@"{ ""nearPlane"": 0.5, ""farPlane"": ""2500,25"", ""snowGradientLength"": 0.75, ""snowHeightThreshold"": 1200.5, ""snowDarkness"": ""0.25"",
             ""povDistance"": 256, ""timeout"": 12.5,
             ""languages"": [""fr"", ""en""], ""data_urls_en"": [""http://a/1.json"", ""http://a/2.json""],
             ""POIModule"": false, ""WeatherModule"": true, ""coord"": [1000128, 6543256], ""offset"": [680000, 6863000],
             ""camRotation"": ""45, 10, 0"", ""resolution"": ""1920, 1080"", ""office_mail"": ""office@example.org"",
             ""cam_limit"": [[[1000000, 6543000], [1000128, 6543256]]] }", () =>
         {
-            // The same values on the kiosks' culture and on a dot-decimal one
+            // The same values on the kiosks' culture and on a dot-decimal one, a decimal written with a dot or a comma
             CultureInfo lKiosk = Thread.CurrentThread.CurrentCulture;
             foreach (string lCulture in new[] { "fr-FR", "en-US" })
             {

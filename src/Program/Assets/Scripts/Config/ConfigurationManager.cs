@@ -233,12 +233,12 @@ public class ConfigurationManager
 
     public static float GetFarPlane()
     {
-        return float.Parse(GetValue("farPlane").Value, CultureInfo.InvariantCulture);
+        return float.Parse(GetValue("farPlane").Value.Replace(",", "."), CultureInfo.InvariantCulture);
     }
 
     public static float GetNearPlane()
     {
-        return float.Parse(GetValue("nearPlane").Value, CultureInfo.InvariantCulture);
+        return float.Parse(GetValue("nearPlane").Value.Replace(",", "."), CultureInfo.InvariantCulture);
     }
 
 
@@ -254,7 +254,7 @@ public class ConfigurationManager
             return null;
         }
 
-        if (float.TryParse(lValue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float lValueF))
+        if (float.TryParse(lValue.Value.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float lValueF))
             return lValueF;
         else
         {
@@ -276,7 +276,7 @@ public class ConfigurationManager
             return null;
         }
 
-        if (float.TryParse(lValue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float lValueF))
+        if (float.TryParse(lValue.Value.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float lValueF))
             return lValueF;
         else
         {
@@ -297,7 +297,7 @@ public class ConfigurationManager
             return null;
         }
 
-        if (float.TryParse(lValue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float lValueF))
+        if (float.TryParse(lValue.Value.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float lValueF))
             return lValueF;
         else
         {
